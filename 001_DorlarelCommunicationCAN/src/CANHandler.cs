@@ -433,7 +433,7 @@ namespace Dorlarel.Communication.CAN
                 }
 
                 // segmented content
-                if (scs == SCS.acknowledge)
+                if (scs == SCS.upload_segment_response)
                 {
                     byte n = (byte)((item.CANMsg.DATA[0] & 0xE) >> 1);
                     bool c = (item.CANMsg.DATA[0] & 0x1) == 0x1;
@@ -673,7 +673,7 @@ namespace Dorlarel.Communication.CAN
             }
 
             var device =  FindNode(nodeId);
-            if (device != null && NMTState.Prepared == device.State)
+            if (device != null && NMTState.Stopped == device.State)
             {
                 return TPCANStatus.PCAN_ERROR_UNKNOWN;
             }

@@ -10,15 +10,15 @@ namespace Dorlarel.Communication.CAN
             {
                 switch (disB)
                 {
-                    case Shared.DISBaudrate.m01: return TPCANBaudrate.PCAN_BAUD_1M;
-                    case Shared.DISBaudrate.k800: return TPCANBaudrate.PCAN_BAUD_800K;
-                    case Shared.DISBaudrate.k500: return TPCANBaudrate.PCAN_BAUD_500K;
-                    case Shared.DISBaudrate.k250: return TPCANBaudrate.PCAN_BAUD_250K;
-                    case Shared.DISBaudrate.k125: return TPCANBaudrate.PCAN_BAUD_125K;
-                    case Shared.DISBaudrate.k100: return TPCANBaudrate.PCAN_BAUD_100K;
-                    case Shared.DISBaudrate.k50: return TPCANBaudrate.PCAN_BAUD_50K;
-                    case Shared.DISBaudrate.k20: return TPCANBaudrate.PCAN_BAUD_20K;
-                    case Shared.DISBaudrate.k10: return TPCANBaudrate.PCAN_BAUD_10K;
+                    case Shared.DISBaudrate.BAUD_1M: return TPCANBaudrate.PCAN_BAUD_1M;
+                    case Shared.DISBaudrate.BAUD_800K: return TPCANBaudrate.PCAN_BAUD_800K;
+                    case Shared.DISBaudrate.BAUD_500K: return TPCANBaudrate.PCAN_BAUD_500K;
+                    case Shared.DISBaudrate.BAUD_250K: return TPCANBaudrate.PCAN_BAUD_250K;
+                    case Shared.DISBaudrate.BAUD_125K: return TPCANBaudrate.PCAN_BAUD_125K;
+                    case Shared.DISBaudrate.BAUD_100K: return TPCANBaudrate.PCAN_BAUD_100K;
+                    case Shared.DISBaudrate.BAUD_50K: return TPCANBaudrate.PCAN_BAUD_50K;
+                    case Shared.DISBaudrate.BAUD_20K: return TPCANBaudrate.PCAN_BAUD_20K;
+                    case Shared.DISBaudrate.BAUD_10K: return TPCANBaudrate.PCAN_BAUD_10K;
                 }
             }
 

@@ -239,9 +239,9 @@ namespace Dorlarel.Module
 		{
 			switch (dev.VendorCode)
 			{
-				case VendorCode.FenmeVio:
+				case VendorCode.DIS:
 					return $"0x{dev.NodeId:X2} - {dev.ProductCode} - {dev.SoftwareVersion}";
-				case VendorCode.Aks:
+				case VendorCode.AKS:
 					return $"0x{dev.NodeId:X2} - AKS";
 				case VendorCode.Sick:
 					return $"0x{dev.NodeId:X2} - Sick";

@@ -334,7 +334,7 @@ namespace Dorlarel.Communication.CAN.Devices
         {
             Mode = mode;
 
-            if(mode == DeviceMode.Operational)
+            if(mode == DeviceMode.Normal)
             {
                 comm.NetworkManagement(this.NodeId, NMTCommand.Operational);
             }
@@ -521,7 +521,7 @@ namespace Dorlarel.Communication.CAN.Devices
 
         public virtual bool HandleTPDO1Message(TPCANMsg msg)
         {
-            if (this.Mode != DeviceMode.Operational)
+            if (this.Mode != DeviceMode.Normal)
                 return false;
 
             // The slope positions are worked out again for every message, so a changed TPDO1

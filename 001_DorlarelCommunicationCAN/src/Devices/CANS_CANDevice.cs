@@ -1,6 +1,6 @@
 using Dorlarel.Shared;
 using NLog;
-using static Dorlarel.Communication.CAN.BaseCANDevice;
+using static Dorlarel.Communication.CAN.Devices.BaseCANDevice;
 
 namespace Dorlarel.Communication.CAN.Devices
 {

@@ -389,12 +389,12 @@ namespace Dorlarel.Communication.CAN.Devices
         public byte OperatingParameterLongitudinal => (byte)GetRegisterData(od_index_longitudinal_operating_parameter, od_subindex_longitudinal_operating_parameter);
 
         /// <summary>
-        /// Only bit 0 of the operating parameter is tested. For example, 0x03 gives Inverted and
-        /// 0x02 gives Normal, whatever the other bits hold.
+        /// Only bit 0 of the operating parameter is tested. For example, 0x03 gives Enabled and
+        /// 0x02 gives Disabled, whatever the other bits hold.
         /// </summary>
-        public Inversion InversionLongitudinal => (((byte)GetRegisterData(od_index_longitudinal_operating_parameter, od_subindex_longitudinal_operating_parameter) & 0x01) == 0) ? Inversion.Normal : Inversion.Inverted;
+        public Inversion InversionLongitudinal => (((byte)GetRegisterData(od_index_longitudinal_operating_parameter, od_subindex_longitudinal_operating_parameter) & 0x01) == 0) ? Inversion.Disabled : Inversion.Enabled;
         public byte OperatingParameterLateral => (byte)GetRegisterData(od_index_lateral_operating_parameter, od_subindex_lateral_operating_parameter);
-        public Inversion InversionLateral => (((byte)GetRegisterData(od_index_lateral_operating_parameter, od_subindex_lateral_operating_parameter) & 0x01) == 0) ? Inversion.Normal : Inversion.Inverted;
+        public Inversion InversionLateral => (((byte)GetRegisterData(od_index_lateral_operating_parameter, od_subindex_lateral_operating_parameter) & 0x01) == 0) ? Inversion.Disabled : Inversion.Enabled;
 
         /// <summary>
         /// OUTPUT_FILTER is returned as the full uint without narrowing, because it is registered

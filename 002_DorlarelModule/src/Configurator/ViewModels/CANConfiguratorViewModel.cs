@@ -798,7 +798,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
                     // Restore replaces every setting on the node, so no store is sent afterwards.
                     // Other differences in the same list are still written first or after,
                     // depending on their order in Variances.
-                    case nameof(CANDeviceViewModel.RestoreDefaults):
+                    case nameof(DI_CANDeviceViewModel.RestoreDefaults):
                         this.RestoreAllParameters();
                         scanNodes = true;
                         writeParameters = false;
@@ -953,12 +953,12 @@ namespace Dorlarel.Module.Configurator.ViewModels
 
         public void SetTPDO1EventTime()
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1800, 0x05, this.EditDevice.TPDO1EventTime, 0x02, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1800, 0x05, (int)this.EditDevice.TPDO1EventTime, 0x02, true);
             System.Threading.Thread.Sleep(50);
         }
         public void SetTPDO2EventTime()
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1801, 0x05, this.EditDevice.TPDO2EventTime, 0x02, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1801, 0x05, (int)this.EditDevice.TPDO2EventTime, 0x02, true);
             System.Threading.Thread.Sleep(50);
         }
 
@@ -1138,7 +1138,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
         }
         public void SetHeartbeatTime()
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1017, 0x00, this.EditDevice.HeartbeatTime, 0x02, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1017, 0x00, (int)this.EditDevice.HeartbeatTime, 0x02, true);
             System.Threading.Thread.Sleep(100);
         }
         public void ChangeNodeId()
@@ -1154,7 +1154,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
                 var d = (DI_CANDeviceViewModel)this.EditDevice;
                 // Bit 0 of the operating parameter is the inversion bit. OR with 0x01 sets it, and
                 // AND with 0xFE clears it while keeping bits 1 to 7.
-                if (d.InverseLongitudinal == Inversion.Inverted)
+                if (d.InverseLongitudinal == Inversion.Enabled)
                 {
                     //OperatingParameterLongitudinal Inversion bit
                     CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x6011, 0x00, d.OperatingParameterLongitudinal | 0x01, 0x01, true);
@@ -1172,7 +1172,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
             if (this.SelectedDevice is DI_CANDeviceViewModel)
             {
                 var d = (DI_CANDeviceViewModel)this.EditDevice;
-                if (d.InverseLateral == Inversion.Inverted)
+                if (d.InverseLateral == Inversion.Enabled)
                 {
                     //OperatingParameterLateral Inversion bit
                     CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x6021, 0x00, d.OperatingParameterLateral | 0x01, 0x01, true);

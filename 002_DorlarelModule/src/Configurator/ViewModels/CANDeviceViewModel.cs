@@ -547,9 +547,9 @@ namespace Dorlarel.Module.Configurator.ViewModels
             {
                 // Only these three product codes count as dual-axis. Any other code, including the
                 // default, gives false.
-                return ProductCode == ProductCode.DoubleAxesEDualA ||
-                       ProductCode == ProductCode.DoubleAxesEKA1 ||
-                       ProductCode == ProductCode.DoubleAxesEKA2;
+                return ProductCode == ProductCode.Horizontal90 ||
+                       ProductCode == ProductCode.Horizontal30 ||
+                       ProductCode == ProductCode.Horizontal180;
             }
         }
 

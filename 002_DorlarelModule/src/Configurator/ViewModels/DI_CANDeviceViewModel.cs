@@ -267,9 +267,9 @@ namespace Dorlarel.Module.Configurator.ViewModels
 
         public bool IsManualFunctionMode
         {
-            // Only FunctionMode.FunctionOn counts as manual. Every other enum value reads as
+            // Only FunctionMode.UserDefined counts as manual. Every other enum value reads as
             // false.
-            get { return FunctionMode == FunctionMode.FunctionOn; }
+            get { return FunctionMode == FunctionMode.UserDefined; }
         }
 
         [TrackChanges]
@@ -897,29 +897,29 @@ namespace Dorlarel.Module.Configurator.ViewModels
         /// <summary>
         /// Only the OUTPUT_FILTER and the two moving-average fields of the selected profile are
         /// reset. The beta, filter-time, confidence and speed fields keep their values. Profiles
-        /// with no case here fall to default, and nothing changes. The worked values are: Balance
-        /// 100/10/10, DIS_Default 0/0/0, Dynamic_SlowMode 50/10/10, Platform_levelling 100/10/10.
+        /// with no case here fall to default, and nothing changes. The worked values are: Static
+        /// 100/10/10, ProfileDIS 0/0/0, DynamicSlow 50/10/10, DynamicPlatform 100/10/10.
         /// </summary>
         public void ExecuteDefaults(object parameter)
         {
             switch (ApplicationProfile)
             {
-                case ApplicationProfile.Balance:
+                case ApplicationProfile.Static:
                     Profile0_OUTPUT_FILTER = 100;
                     Profile0_MOVING_AVERAGE_TPDO1 = 10;
                     Profile0_MOVING_AVERAGE_TPDO2 = 10;
                     break;
-                case ApplicationProfile.DIS_Default:
+                case ApplicationProfile.ProfileDIS:
                     Profile1_OUTPUT_FILTER = 0;
                     Profile1_MOVING_AVERAGE_TPDO1 = 0;
                     Profile1_MOVING_AVERAGE_TPDO2 = 0;
                     break;
-                case ApplicationProfile.Dynamic_SlowMode:
+                case ApplicationProfile.DynamicSlow:
                     Profile2_OUTPUT_FILTER = 50;
                     Profile2_MOVING_AVERAGE_TPDO1 = 10;
                     Profile2_MOVING_AVERAGE_TPDO2 = 10;
                     break;
-                case ApplicationProfile.Platform_levelling:
+                case ApplicationProfile.DynamicPlatform:
                     Profile3_OUTPUT_FILTER = 100;
                     Profile3_MOVING_AVERAGE_TPDO1 = 10;
                     Profile3_MOVING_AVERAGE_TPDO2 = 10;
