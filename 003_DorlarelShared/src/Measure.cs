@@ -17,12 +17,15 @@ namespace Dorlarel.Shared
 		/// </summary>
 		public Measure(object description = null, [CallerMemberName] string caller = null)
 		{
-			
+			_caller = caller;
+			_description = description?.ToString();
+			stopwatch = Stopwatch.StartNew();
 		}
 
 		public void Dispose()
 		{
-			
+			stopwatch.Stop();
+			logger.Debug($"{_caller}: {_description} took {stopwatch.ElapsedMilliseconds} ms");
 		}
 	}
 }
