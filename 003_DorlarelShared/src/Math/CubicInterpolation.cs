@@ -124,15 +124,16 @@ namespace Dorlarel.Shared.Math
 				r[i] -= m * b[i];
 			}
 
-			// Each of the N-1 segments i gets four coefficients, evaluated in d = x - sourceX[i]
-			// by the nested form in Interpolate.
+			// Each of the N-1 segments i gets four coefficients, the third, second and first
+			// derivatives and the value at sourceX[i], evaluated in d = x - sourceX[i] by the
+			// nested form in Interpolate.
 			for (long i = 0; i < countMinus1; i++)
 			{
 				double tempC_i = ((sourceY[(i + 1)] - sourceY[i]) / System.Math.Pow(h[i], 2)) - (c[i] / h[i]);
 				double tempC_Plus1_i = ((c[i + 1] / h[i]) - ((sourceY[(i + 1)] - sourceY[i]) / System.Math.Pow(h[i], 2)));
 
-				coefs[0][i] = ((tempC_Plus1_i - tempC_i) / h[i]);
-				coefs[1][i] = ((2.0 * tempC_i) - tempC_Plus1_i);
+				coefs[0][i] = 6.0 * ((tempC_Plus1_i - tempC_i) / h[i]);
+				coefs[1][i] = 2.0 * ((2.0 * tempC_i) - tempC_Plus1_i);
 				coefs[2][i] = c[i];	//c0
 				coefs[3][i] = sourceY[i];
 			}
@@ -168,10 +169,11 @@ namespace Dorlarel.Shared.Math
 				return result;
 			}
 
-			// Points right of the range use the last segment's coefficients.
+			// Points right of the range extend the last segment's polynomial, measured from its
+			// start.
 			if (newX > sourceX[N-1])
 			{
-				diff = (newX - sourceX[N - 1]);
+				diff = (newX - sourceX[N - 2]);
 				result = coefs[3][N-2] + diff * (coefs[2][N-2] + diff * (coefs[1][N-2] + diff * coefs[0][N-2] / 3) / 2);
 				return result;
 			}

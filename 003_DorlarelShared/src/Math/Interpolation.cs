@@ -124,8 +124,8 @@ namespace Dorlarel.Shared.Math
 				double tempC_i = ((sourceY[(i + 1)] - sourceY[i]) / System.Math.Pow(h[i], 2)) - (c[i] / h[i]);
 				double tempC_Plus1_i = ((c[i + 1] / h[i]) - ((sourceY[(i + 1)] - sourceY[i]) / System.Math.Pow(h[i], 2)));
 
-				coefs[0][i] = ((tempC_Plus1_i - tempC_i) / h[i]);
-				coefs[1][i] = ((2.0 * tempC_i) - tempC_Plus1_i);
+				coefs[0][i] = 6.0 * ((tempC_Plus1_i - tempC_i) / h[i]);
+				coefs[1][i] = 2.0 * ((2.0 * tempC_i) - tempC_Plus1_i);
 				coefs[2][i] = c[i];	//c0
 				coefs[3][i] = sourceY[i];
 			}
