@@ -39,7 +39,7 @@ namespace Dorlarel.Shared
 			return from field in type.GetFields()
 				   where field.IsStatic
 				   select new { field, attribute = field.GetCustomAttribute<EnumOrderAttribute>() } into fieldInfo
-				   select new { name = fieldInfo.field.GetRawConstantValue(), order = fieldInfo.attribute?.Order ?? 0 } into field
+				   select new { name = fieldInfo.field.GetValue(null), order = fieldInfo.attribute?.Order ?? 0 } into field
 				   orderby field.order
 				   select field.name;
 		}

@@ -35,7 +35,7 @@ namespace Dorlarel.Tests
 			{
 				DISBaudrate.BAUD_250K, DISBaudrate.BAUD_1M, DISBaudrate.BAUD_100K, DISBaudrate.BAUD_50K, DISBaudrate.BAUD_500K,
 				DISBaudrate.BAUD_800K, DISBaudrate.BAUD_125K, DISBaudrate.BAUD_20K, DISBaudrate.BAUD_10K,
-			}, typeof(DISBaudrate).GetWithOrder().Select(x => (object)(DISBaudrate)x));
+			}, typeof(DISBaudrate).GetWithOrder());
 			Assert.Throws<ArgumentException>(() => typeof(string).GetWithOrder());
 		}
 
