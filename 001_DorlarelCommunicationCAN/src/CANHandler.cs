@@ -171,6 +171,8 @@ namespace Dorlarel.Communication.CAN
                 });
                 if (status == TPCANStatus.PCAN_ERROR_OK)
                 {
+                    // The previous reader ends once Initialized is false: only one reader dispatches.
+                    SpinWait.SpinUntil(() => taskWatchCAN == null || taskWatchCAN.IsCompleted);
                     Initialized = true;
                     taskWatchCAN = Task.Factory.StartNew(() => ReadCANData(), TaskCreationOptions.LongRunning);
                 }
@@ -206,15 +208,15 @@ namespace Dorlarel.Communication.CAN
         {
             // Configures the Receive-Event.
             //
-            uint iBuffer = Convert.ToUInt32(m_ReceiveEvent.SafeWaitHandle.DangerousGetHandle().ToInt32());
-            TPCANStatus stsResult = retryPolicy.Execute(() => PCANBasic.SetValue(Channel, TPCANParameter.PCAN_RECEIVE_EVENT, ref iBuffer, sizeof(uint)));
+            UInt64 iBuffer = Convert.ToUInt64(m_ReceiveEvent.SafeWaitHandle.DangerousGetHandle().ToInt64());
+            TPCANStatus stsResult = retryPolicy.Execute(() => PCANBasic.SetValue(Channel, TPCANParameter.PCAN_RECEIVE_EVENT, ref iBuffer, sizeof(UInt64)));
             if (stsResult != TPCANStatus.PCAN_ERROR_OK)
             {
                 logger.Error($"ReadCANData Message Error: {stsResult}");
                 return;
             }
 
-            while (true)
+            while (Initialized)
             {
                 if (m_ReceiveEvent.WaitOne(5))
                 {
