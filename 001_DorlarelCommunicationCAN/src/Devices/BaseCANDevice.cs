@@ -587,12 +587,13 @@ namespace Dorlarel.Communication.CAN.Devices
                 var res = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Shared.DeviceOptions>>(jsonString);
                 var device_options = res.Where(x => x.NodeId == NodeId).FirstOrDefault();
                 // When options already exist, only the non-null values from the file overwrite
-                // them. Values the file leaves out keep their current settings.
-                if (Options != null)
+                // them. Values the file leaves out, or all of them when the file has no entry
+                // for the node, keep their current settings.
+                if (Options != null && device_options != null)
                 {
                     this.CopyValues(Options, device_options);
                 }
-                else
+                else if (Options == null)
                 {
                     Options = device_options;
                 }
