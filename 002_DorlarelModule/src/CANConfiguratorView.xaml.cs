@@ -25,6 +25,7 @@ namespace Dorlarel.Module
 		public CANConfiguratorView()
 		{
 			InitializeComponent();
+			DataContext = new CANConfiguratorViewModel();
 			dispatcherTimer.Tick += new EventHandler(DispatcherTimer_Tick);
 			dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 50);
 			dispatcherTimer.Start();

@@ -60,6 +60,9 @@ namespace Dorlarel.Module.Configurator.ViewModels
             DataPointRanges.Add(100);
             DataPointRanges.Add(250);
             DataPointRanges.Add(500);
+
+            // The baudrates in the order ScanBaudrate tries them.
+            Baudrates = EnumExtenstions.GetWithOrder(typeof(DISBaudrate)).Cast<DISBaudrate>().ToList();
         }
 
         public uint SelectedDataPoint
