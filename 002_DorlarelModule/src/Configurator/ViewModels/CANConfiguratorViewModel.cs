@@ -673,7 +673,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
                         this.ChangeTPDOEnabled(0x1801, 0x01, 0x80000000, this.EditDevice.TPDO2CobId, this.EditDevice.TPDO2Enabled);
                         break;
 
-                    // Each flag owns one bit of the 32-bit mask at 0x300E. The new value starts
+                    // Each flag owns one bit of the 32-bit mask at 0x301E. The new value starts
                     // from the mask last read from the node, so other bits keep their read values.
                     // Two flags changed in one save each start from that same read mask, so the
                     // later write drops the earlier bit change.
@@ -1218,11 +1218,11 @@ namespace Dorlarel.Module.Configurator.ViewModels
             // cleared it gives 0x00000001.
             if (value)
             {
-                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x300E, 0x00, (int)(mask | bit), 0x04, true);
+                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x301E, 0x00, (int)(mask | bit), 0x04, true);
             }
             else
             {
-                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x300E, 0x00, (int)(mask & ~bit), 0x04, true);
+                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x301E, 0x00, (int)(mask & ~bit), 0x04, true);
             }
             System.Threading.Thread.Sleep(50);
         }
@@ -1273,9 +1273,9 @@ namespace Dorlarel.Module.Configurator.ViewModels
                 }
                 descriptionLine = descriptionLine + $"Node : {node.NodeId:X2} - {description}";
                
-                // The last value of each series is not copied. Longer series add rows; shorter
-                // ones leave later rows without that column, which shifts columns.
-                for (int i = 0; i < series.Count-1; i++)
+                // Every value of each series is copied. Longer series add rows; shorter ones
+                // leave later rows without that column, which shifts columns.
+                for (int i = 0; i < series.Count; i++)
                 {
                     if (lines.Count>i)
                     {
