@@ -152,6 +152,8 @@ namespace Dorlarel.Communication.CAN
             logger.Debug($"PCAN Initialize: baudrate = {baudrate}, mode = {mode}, addFoundNodes = {addFoundNodes}");
             if(!Initialized)
             {
+                // The previous reader ends once Initialized is false: only one reader dispatches.
+                SpinWait.SpinUntil(() => taskWatchCAN == null || taskWatchCAN.IsCompleted);
                 uint tmp = mode == TPCANMode.ListenOnly ? PCANBasic.PCAN_PARAMETER_ON : PCANBasic.PCAN_PARAMETER_OFF;
 
                 var status = retryPolicyWithConfirmation.Execute(() => PCANBasic.SetValue(Channel, TPCANParameter.PCAN_LISTEN_ONLY, ref tmp, (uint)Marshal.SizeOf(tmp)));
@@ -171,8 +173,6 @@ namespace Dorlarel.Communication.CAN
                 });
                 if (status == TPCANStatus.PCAN_ERROR_OK)
                 {
-                    // The previous reader ends once Initialized is false: only one reader dispatches.
-                    SpinWait.SpinUntil(() => taskWatchCAN == null || taskWatchCAN.IsCompleted);
                     Initialized = true;
                     taskWatchCAN = Task.Factory.StartNew(() => ReadCANData(), TaskCreationOptions.LongRunning);
                 }
