@@ -57,7 +57,7 @@ namespace Dorlarel.Examples
 
 		/// <summary>
 		/// The devices read their info on their own; it is complete once no new object has come
-		/// in for a second.
+		/// in for longer than SDOMessage waits for one answer (2 s).
 		/// </summary>
 		private static void WaitForInfo(CANHandler handler)
 		{
@@ -73,7 +73,7 @@ namespace Dorlarel.Examples
 					lastCount = count;
 					stableSince = DateTime.Now;
 				}
-				else if (devices.Count > 0 && DateTime.Now - stableSince > TimeSpan.FromSeconds(1))
+				else if (devices.Count > 0 && DateTime.Now - stableSince > TimeSpan.FromSeconds(2.5))
 				{
 					return;
 				}
