@@ -23,8 +23,14 @@ namespace Dorlarel.Tests
 		[Fact]
 		public void ScanBaudrateFindsTheBusBitrate()
 		{
-			CanBus.Use(CanBus.File("PCAN_BAUD_500K", "5: { \"1017:00\": 20 }"));
-			Assert.Equal(DISBaudrate.BAUD_500K, Handler.ScanBaudrate());
+			CanBus.Use(CanBus.File("PCAN_BAUD_500K",
+				"5: { \"1000:00\": \"0x0004019A\", \"1008:00\": \"node\", \"1017:00\": 20, \"1018:01\": 1, \"1018:02\": 2, \"1018:03\": 3 }"));
+			var found = Handler.ScanBaudrate();
+			Assert.Equal(DISBaudrate.BAUD_500K, found);
+
+			// As the configurator's scan goes on: open the bus at that bitrate and find the node.
+			Handler.Initialize(CANUtils.DISToPCANBaudrate(found), TPCANMode.Normal, true);
+			CanBus.Device<BaseCANDevice>(0x05);
 
 			CanBus.Use(null);
 			Assert.Null(Handler.ScanBaudrate());
