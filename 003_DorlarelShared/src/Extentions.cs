@@ -56,7 +56,7 @@ namespace Dorlarel.Shared
 							var valueOriginal = property.GetValue(originalObject);
 							var valueNew = property.GetValue(newObject);
 							// With Format "X2", byte 10 renders as "0A". Every other non-enum type
-							// uses plain ToString() and ignores Format.
+							// uses plain ToString() and ignores Format; null renders as "".
 							if (valueOriginal is byte)
 							{
 								oldValue = ((byte)valueOriginal).ToString(format);
@@ -67,7 +67,7 @@ namespace Dorlarel.Shared
 							}
 							else
 							{
-								oldValue = valueOriginal.ToString();
+								oldValue = valueOriginal?.ToString() ?? "";
 							}
 
 							if (valueNew is byte)
@@ -80,7 +80,7 @@ namespace Dorlarel.Shared
 							}
 							else
 							{
-								newValue = valueNew.ToString();
+								newValue = valueNew?.ToString() ?? "";
 							}
 						}
 

@@ -41,7 +41,9 @@ namespace Dorlarel.Shared
 			else
 			{
 				var SerialNo = serialNo.ToString();
-				// Expects at least three digits; 12345 becomes "12 - 345".
+				// 12345 becomes "12 - 345"; fewer than three digits are returned unchanged.
+				if (SerialNo.Length < 3)
+					return SerialNo;
 				var serialSub = SerialNo.Substring(SerialNo.Length - 3);
 				var prodWeek = SerialNo.Substring(0, SerialNo.Length - 3) + " - " + serialSub;
 				return prodWeek;

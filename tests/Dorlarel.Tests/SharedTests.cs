@@ -77,6 +77,9 @@ namespace Dorlarel.Tests
 			[TrackChanges]
 			public int Same { get; set; }
 
+			[TrackChanges]
+			public string Label { get; set; }
+
 			public string Untracked { get; set; }
 		}
 
@@ -84,14 +87,15 @@ namespace Dorlarel.Tests
 		public void DetailedCompareListsTrackedDifferences()
 		{
 			var before = new Tracked { Node = 0x0A, Rate = DISBaudrate.BAUD_250K, Same = 3, Untracked = "a" };
-			var after = new Tracked { Node = 0x1F, Rate = DISBaudrate.BAUD_1M, Same = 3, Untracked = "b" };
+			var after = new Tracked { Node = 0x1F, Rate = DISBaudrate.BAUD_1M, Same = 3, Untracked = "b", Label = "set" };
 
 			var variances = before.DetailedCompare(after).OrderBy(v => v.Name).ToList();
 
-			Assert.Equal(new[] { "Node", "Rate" }, variances.Select(v => v.Name));
-			Assert.Equal(new object[] { "0A", "1F" }, new[] { variances[0].OldValue, variances[0].NewValue });
-			Assert.Equal("Bitrate", variances[1].Description);
-			Assert.Equal(new object[] { "250 KBit/s", "1 MBit/s" }, new[] { variances[1].OldValue, variances[1].NewValue });
+			Assert.Equal(new[] { "Label", "Node", "Rate" }, variances.Select(v => v.Name));
+			Assert.Equal(new object[] { "", "set" }, new[] { variances[0].OldValue, variances[0].NewValue });
+			Assert.Equal(new object[] { "0A", "1F" }, new[] { variances[1].OldValue, variances[1].NewValue });
+			Assert.Equal("Bitrate", variances[2].Description);
+			Assert.Equal(new object[] { "250 KBit/s", "1 MBit/s" }, new[] { variances[2].OldValue, variances[2].NewValue });
 		}
 
 		[Fact]
@@ -126,6 +130,8 @@ namespace Dorlarel.Tests
 
 		private static readonly double[] knots = { 0, 1, 2, 3, 4, 5 };
 
+		private static readonly double[] unevenKnots = { 0, 1, 2, 3, 4, 6 };
+
 		private static double Cubic(double x) => x * x * x - 2 * x;
 
 		[Fact]
@@ -141,6 +147,9 @@ namespace Dorlarel.Tests
 			Assert.Equal(204, spline.Interpolate(6), 9);
 			Assert.Equal(Cubic(-1), spline.Interpolate(-1), 9);
 
+			Assert.Equal(0, spline.CalcCoefficients(unevenKnots, unevenKnots.Select(Cubic).ToArray()));
+			Assert.Equal(Cubic(5), spline.Interpolate(5), 9);
+
 			Assert.Equal(-1, spline.CalcCoefficients(knots, new double[5]));
 			Assert.Equal(-2, spline.CalcCoefficients(new double[] { 0, 1, 2 }, new double[3]));
 			Assert.Equal(-1, spline.CalcCoefficients(new double[] { 0, 1, 1, 2 }, new double[4]));
@@ -154,6 +163,9 @@ namespace Dorlarel.Tests
 			var result = Interpolation.CubicInterpolation(knots, knots.Select(Cubic).ToArray(), newX);
 
 			Assert.Equal(newX.Select(Cubic), result, new ToleranceComparer());
+
+			var unevenX = Enumerable.Range(0, 13).Select(i => i / 2.0).ToArray();
+			Assert.Equal(unevenX.Select(Cubic), Interpolation.CubicInterpolation(unevenKnots, unevenKnots.Select(Cubic).ToArray(), unevenX), new ToleranceComparer());
 
 			var y = knots.Select(Cubic).ToArray();
 			Assert.Null(Interpolation.CubicInterpolation(knots, new double[5], newX));

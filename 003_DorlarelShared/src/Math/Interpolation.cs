@@ -82,14 +82,14 @@ namespace Dorlarel.Shared.Math
 			b[0] = h[1];
 			r[0] = (sourceX[2] - sourceX[0]);
 
-			b[N - 1] = h[countMinus1 - 1];
+			b[N - 1] = h[countMinus1 - 2];
 			a[N - 1] = (sourceX[N - 1] - sourceX[N - 3]);
 
 			for (long i = 1; i < N - 1; i++)
 			{
 				b[i] = 2.0 * (h[i] + h[i - 1]);
-				r[i] = h[i];
-				a[i] = h[i - 1];
+				r[i] = h[i - 1];
+				a[i] = h[i];
 			}
 
 			double m = 0.0;
