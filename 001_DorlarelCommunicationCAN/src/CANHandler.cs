@@ -244,7 +244,7 @@ namespace Dorlarel.Communication.CAN
             do
             {
                 stsResult = ReadMessage();
-            } while (stsResult != TPCANStatus.PCAN_ERROR_ILLOPERATION && !Convert.ToBoolean(stsResult & TPCANStatus.PCAN_ERROR_QRCVEMPTY));
+            } while (stsResult != TPCANStatus.PCAN_ERROR_ILLOPERATION && stsResult != TPCANStatus.PCAN_ERROR_INITIALIZE && !Convert.ToBoolean(stsResult & TPCANStatus.PCAN_ERROR_QRCVEMPTY));
         }
 
         /// <summary>
@@ -339,7 +339,7 @@ namespace Dorlarel.Communication.CAN
                     SDOMessage(nodeId, 0x1018, 3, false);
                 });
             }
-            else
+            else if (cob_sdo_transmit == cob)
             {
                 // we previously sent msg here, lets catch anser and add that to node entry
                 //

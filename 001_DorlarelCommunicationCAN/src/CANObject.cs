@@ -148,9 +148,10 @@ namespace Dorlarel.Communication.CAN
                     }
                     else if (Format.StartsWith("X"))
                     {
-                        // Convert is used so that signed and float values also work here, unlike
-                        // the unboxing casts in the other branches.
-                        var valueBuffer = Convert.ToUInt32(Value);
+                        // Convert is used so that float values also work here, unlike the
+                        // unboxing casts in the other branches. Signed values show their raw bits,
+                        // so -1 in an Integer16 with "X4" gives 0xFFFF.
+                        var valueBuffer = Value is Int16 || Value is Int32 ? (uint)Data : Convert.ToUInt32(Value);
                         return "0x" + valueBuffer.ToString(Format);
                     }
                     else

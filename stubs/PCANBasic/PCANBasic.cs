@@ -153,15 +153,18 @@ namespace Peak.Can.Basic
 			}
 		}
 
+		/// <summary>
+		/// A closed channel answers PCAN_ERROR_INITIALIZE, as the driver does.
+		/// </summary>
 		public static TPCANStatus Read(ushort channel, out TPCANMsg message, out TPCANTimestamp timestamp)
 		{
 			lock (sync)
 			{
-				if (received.Count == 0)
+				if (!initialized || received.Count == 0)
 				{
 					message = new TPCANMsg { DATA = new byte[8] };
 					timestamp = new TPCANTimestamp();
-					return TPCANStatus.PCAN_ERROR_QRCVEMPTY;
+					return initialized ? TPCANStatus.PCAN_ERROR_QRCVEMPTY : TPCANStatus.PCAN_ERROR_INITIALIZE;
 				}
 
 				var item = received.Dequeue();

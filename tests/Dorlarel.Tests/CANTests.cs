@@ -124,6 +124,10 @@ namespace Dorlarel.Tests
 			device.Disconnect();
 			Assert.False(Handler.Initialized);
 			Assert.Equal(0, Handler.FoundDevices.Count());
+			// A read on the closed channel ends instead of spinning.
+			var reader = new Thread(() => Handler.ReadMessages()) { IsBackground = true };
+			reader.Start();
+			Assert.True(reader.Join(2000), "reading the closed channel");
 		}
 
 		[Fact]
@@ -189,6 +193,7 @@ namespace Dorlarel.Tests
 			Assert.Equal("0x000001BD", new CANObject(0x1018, 1, DataType.Unsigned32, 32, "Vendor", false, false, "X8") { Data = 0x1BDu }.ValueAsString);
 			Assert.Equal("0b00000101", new CANObject(0x1001, 0, DataType.Unsigned8, 8, "Error register", false, false, "B") { Data = 5u }.ValueAsString);
 			Assert.Equal("-1", new CANObject(0x6010, 0, DataType.Integer16, 16, "Slope") { Data = 0xFFFFu }.ValueAsString);
+			Assert.Equal("0xFFFF", new CANObject(0x6010, 0, DataType.Integer16, 16, "Slope", false, false, "X4") { Data = 0xFFFFu }.ValueAsString);
 
 			Assert.Equal(TPCANBaudrate.PCAN_BAUD_500K, CANUtils.DISToPCANBaudrate(DISBaudrate.BAUD_500K));
 			Assert.Equal(TPCANBaudrate.PCAN_BAUD_250K, CANUtils.DISToPCANBaudrate("not a bitrate"));

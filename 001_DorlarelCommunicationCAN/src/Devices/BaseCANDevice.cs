@@ -778,7 +778,8 @@ namespace Dorlarel.Communication.CAN.Devices
         {
             get { return DeviceType == device_type_dis_inclino_dynamic_c1 ||
                          DeviceType == device_type_dis_inclino_dynamic_c2 ||
-                         DeviceType == device_type_dis_inclino_dynamic_c1_no_profile; }
+                         DeviceType == device_type_dis_inclino_dynamic_c1_no_profile ||
+                         DeviceType == device_type_dis_inclino_dynamic_c2_no_profile; }
         }
 
 
@@ -791,8 +792,9 @@ namespace Dorlarel.Communication.CAN.Devices
      
         private void FindSlopeIndices()
         {
-            startIndexOfLongitudinal = -1;
-            startIndexOfLateral = -1;
+            // Worked out in locals, so a reader on another thread never sees the indices reset.
+            int indexOfLongitudinal = -1;
+            int indexOfLateral = -1;
 
             UInt32 numEntries = 0;
             UInt32 noEntriesMultiplexor = CreateMultiplexorKey(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_no_of_entries);
@@ -825,7 +827,7 @@ namespace Dorlarel.Communication.CAN.Devices
                         {
                             // Each mapped object is taken to be two bytes wide, so entry n starts
                             // at byte offset n*2. For example the second entry starts at byte 2.
-                            startIndexOfLongitudinal = loopidx * 2;
+                            indexOfLongitudinal = loopidx * 2;
                             LongitudinalObject = res;
                         }
 
@@ -834,12 +836,15 @@ namespace Dorlarel.Communication.CAN.Devices
                             .FirstOrDefault();
                         if (res != null)
                         {
-                            startIndexOfLateral = loopidx * 2;
+                            indexOfLateral = loopidx * 2;
                             LateralObject = res;
                         }
                     }
                 }
             }
+
+            startIndexOfLongitudinal = indexOfLongitudinal;
+            startIndexOfLateral = indexOfLateral;
         }
 
 
