@@ -60,6 +60,7 @@ namespace Dorlarel.Module
 			{
 				decimal dataMin = default(decimal);
 				decimal dataMax = default(decimal);
+				bool hasData = false;
 
 				// This counts lateral samples for the plotted devices on both calls. The caller
 				// only uses the count from the lateral call.
@@ -69,11 +70,11 @@ namespace Dorlarel.Module
 				{
 					dataMin = longitudinal ? device.HistorySlopeLongitudinal.Min() : device.HistorySlopeLateral.Min();
 					dataMax = longitudinal ? device.HistorySlopeLongitudinal.Max() : device.HistorySlopeLateral.Max();
+					hasData = true;
 				}
 				catch { }
-				// A device whose min or max is exactly zero is skipped. This covers an empty
-				// history, which leaves both values at their zero defaults.
-				if ((decimal.Zero != dataMin) && (decimal.Zero != dataMax))
+				// A device with an empty history is skipped.
+				if (hasData)
 				{
 					if (dataMax > max)
 					{
@@ -97,9 +98,9 @@ namespace Dorlarel.Module
 		{
 			CANConfiguratorViewModel vm = (CANConfiguratorViewModel)DataContext;
 
-			// This set is red devices plus those that are Operational or have no state. Their old
-			// lines are removed first, and the next loop then recreates the non-red ones.
-			var devices = vm.Devices.Where(i => (i.StatusColor == Brushes.Red) || (i.State == null || i.State == Communication.CAN.NMTState.Operational)).ToList();
+			// This set is red devices plus those that are neither Operational nor without state.
+			// Their lines are removed; the next loop plots the others.
+			var devices = vm.Devices.Where(i => (i.StatusColor == Brushes.Red) || !(i.State == null || i.State == Communication.CAN.NMTState.Operational)).ToList();
 			var devicesWithoutData = vm.Devices.Where(i => (i.StatusColor != Brushes.Red) && ((i.State == null || i.State == Communication.CAN.NMTState.Operational))).ToList();
 
 			decimal dataMinLongitudinal;

@@ -248,6 +248,10 @@ namespace Dorlarel.Module.Configurator.ViewModels
                         d.StatusColor = Brushes.Green;
                     }
                 }
+                else if (d.StatusColor == Brushes.Red)
+                {
+                    d.StatusColor = Brushes.Green;
+                }
 
                 if ((DateTime.Now - d.LastHeartbeat.Value).TotalSeconds > 5)
                 {
@@ -468,7 +472,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
 
         public bool CanRestoreDefaults()
         {
-            return true;
+            return this.IsItemSelected;
         }
 
         private bool _busy;
@@ -674,9 +678,8 @@ namespace Dorlarel.Module.Configurator.ViewModels
                         break;
 
                     // Each flag owns one bit of the 32-bit mask at 0x301E. The new value starts
-                    // from the mask last read from the node, so other bits keep their read values.
-                    // Two flags changed in one save each start from that same read mask, so the
-                    // later write drops the earlier bit change.
+                    // from the edited mask, which holds every flag changed in this save, so each
+                    // write keeps the other changes.
                     case nameof(DI_CANDeviceViewModel.LongitudinalCrossTiltMask):
                         this.ChangeManufacturerStatusRegisterMask(0x00000001,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
@@ -1244,7 +1247,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
 
         public bool CanNMTState()
         {
-            return true;
+            return this.IsItemSelected;
         }
 
         public void ExecuteNMTState(object parameter)

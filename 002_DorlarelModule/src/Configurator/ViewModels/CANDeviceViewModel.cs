@@ -193,8 +193,8 @@ namespace Dorlarel.Module.Configurator.ViewModels
             }
             set
             {
-                // Only the invalid bit changes here, so the rest of the COB ID is kept. The change
-                // is raised as TPDO1CobId, not as TPDO1Enabled.
+                // Only the invalid bit changes here, so the rest of the COB ID is kept. The
+                // TPDO1CobId setter raises the change for both properties.
                 TPDO1CobId = UpdateBooleanInMask(TPDO1CobId, cobid_invalid_bit, !value);
             }
         }
@@ -211,8 +211,8 @@ namespace Dorlarel.Module.Configurator.ViewModels
             }
             set
             {
-                // As with TPDO1, only the top bit changes and the change notification is raised
-                // for TPDO2CobId.
+                // As with TPDO1, only the top bit changes and the TPDO2CobId setter raises the
+                // change for both properties.
                 TPDO2CobId = UpdateBooleanInMask(TPDO2CobId, cobid_invalid_bit, !value);
             }
         }
@@ -327,7 +327,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
         public uint TPDO1CobId
         {
             get { return _tpdo1CobId; }
-            set { SetProperty(ref _tpdo1CobId, value); }
+            set { SetProperty(ref _tpdo1CobId, value); RaisePropertyChangedEvent(nameof(TPDO1Enabled)); }
         }
         /// <summary>
         /// Transmission type
@@ -376,7 +376,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
         public uint TPDO2CobId
         {
             get { return _tpdo2CobId; }
-            set { SetProperty(ref _tpdo2CobId, value); }
+            set { SetProperty(ref _tpdo2CobId, value); RaisePropertyChangedEvent(nameof(TPDO2Enabled)); }
         }
         /// <summary>
         /// Transmission type

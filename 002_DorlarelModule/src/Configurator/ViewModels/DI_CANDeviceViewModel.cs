@@ -1077,12 +1077,23 @@ namespace Dorlarel.Module.Configurator.ViewModels
             get { return this._manufacturerStatusRegisterMask; }
             set
             {
-                // After a mask change, only the two cross-tilt mask properties get change events
-                // here. The other mask booleans are also derived from this field but are not
-                // announced by this setter.
+                // After a mask change, every mask boolean derived from this field gets a change
+                // event here.
                 this.SetProperty(ref _manufacturerStatusRegisterMask, value, "ManufacturerStatusRegisterMask");
                 this.RaisePropertyChangedEvent("LongitudinalCrossTiltMask");
                 this.RaisePropertyChangedEvent("LateralCrossTiltMask");
+                this.RaisePropertyChangedEvent("LongitudinalOutOfRangeMask");
+                this.RaisePropertyChangedEvent("LateralOutOfRangeMask");
+                this.RaisePropertyChangedEvent("TemperatureUnderReachMask");
+                this.RaisePropertyChangedEvent("TemperatureOverReachMask");
+                this.RaisePropertyChangedEvent("ActualPowerErrorMask");
+                this.RaisePropertyChangedEvent("SinceLastResetPowerErrorMask");
+                this.RaisePropertyChangedEvent("EepromErrorMask");
+                this.RaisePropertyChangedEvent("FlashErrorMask");
+                this.RaisePropertyChangedEvent("SensorErrorMask");
+                this.RaisePropertyChangedEvent("WatchdogErrorMask");
+                this.RaisePropertyChangedEvent("ErrorHandlerMask");
+                this.RaisePropertyChangedEvent("SendEmergency");
             }
         }
         #endregion
