@@ -160,7 +160,7 @@ namespace Peak.Can.Basic
 		{
 			lock (sync)
 			{
-				if (!initialized || received.Count == 0)
+				if (received.Count == 0)
 				{
 					message = new TPCANMsg { DATA = new byte[8] };
 					timestamp = new TPCANTimestamp();
