@@ -333,10 +333,10 @@ namespace Dorlarel.Communication.CAN
 
                 Task.Run(() =>
                 {                                        
-                    SDOMessage(nodeId, 0x1000, 0, false);                    
-                    SDOMessage(nodeId, 0x1018, 1, false);
-                    SDOMessage(nodeId, 0x1018, 2, false);
-                    SDOMessage(nodeId, 0x1018, 3, false);
+                    SDOMessage(nodeId, BaseCANDevice.od_index_device_type, BaseCANDevice.od_subindex_device_type, false);                    
+                    SDOMessage(nodeId, BaseCANDevice.od_index_identity, BaseCANDevice.od_subindex_identity_vendor_code, false);
+                    SDOMessage(nodeId, BaseCANDevice.od_index_identity, BaseCANDevice.od_subindex_identity_product_code, false);
+                    SDOMessage(nodeId, BaseCANDevice.od_index_identity, BaseCANDevice.od_subindex_identity_revision_number, false);
                 });
             }
             else if (cob_sdo_transmit == cob)
@@ -346,23 +346,23 @@ namespace Dorlarel.Communication.CAN
                 var msg = item.CANMsg;
 
                 var index = (uint)(msg.DATA[1] + (msg.DATA[2] << 8));
-                var subindex = (byte)msg.DATA[3];
+                var subindex = msg.DATA[3];
                 var data = (uint)(msg.DATA[7] << 24) + (uint)(msg.DATA[6] << 16) + (uint)(msg.DATA[5] << 8) + msg.DATA[4];
 
                 // notice that this is read-only variable
-                if ((0x1000 == index) && 0 == subindex)
+                if ((BaseCANDevice.od_index_device_type == index) && BaseCANDevice.od_subindex_device_type == subindex)
                 {
                     foundEntry.DeviceType = data;
                 }
-                if ((0x1018 == index) && 2 == subindex)
+                if ((BaseCANDevice.od_index_identity == index) && BaseCANDevice.od_subindex_identity_product_code == subindex)
                 {
                     foundEntry.ProductCode = data;
                 }
-                if ((0x1018 == index) && 3 == subindex)
+                if ((BaseCANDevice.od_index_identity == index) && BaseCANDevice.od_subindex_identity_revision_number == subindex)
                 {
                     foundEntry.RevisionNumber = data;
                 }
-                if ((0x1018 == index) && 1 == subindex)
+                if ((BaseCANDevice.od_index_identity == index) && BaseCANDevice.od_subindex_identity_vendor_code == subindex)
                 {
                     foundEntry.VendorCode = data;
                 }
@@ -419,7 +419,7 @@ namespace Dorlarel.Communication.CAN
 
                 var index = (uint)(item.CANMsg.DATA[1] + (item.CANMsg.DATA[2] << 8));
 
-                var subindex = (byte)item.CANMsg.DATA[3];
+                var subindex = item.CANMsg.DATA[3];
 
                 // segmentetd upload
                 if (!expTransfer && scs == SCS.initiate_upload_response)
@@ -456,8 +456,6 @@ namespace Dorlarel.Communication.CAN
                         {
                             node.SDOdata[node.pos++] = item.CANMsg.DATA[i];
                         }
-
-                        var s = node.SDOdata != null ? Encoding.Default.GetString(node.SDOdata) : string.Empty;
 
                         node.HandleTSDOMessageSegmented();
                     }
@@ -511,30 +509,30 @@ namespace Dorlarel.Communication.CAN
         /// <returns></returns>
         public BaseCANDevice CreateDevice(uint deviceType)
         {
-            if (0x101019A == deviceType)
+            if (BaseCANDevice.device_type_dis_inclino_dynamic_c1 == deviceType)
             {
                 // 2 channel DI
                 return (BaseCANDevice)Activator.CreateInstance(DI_CANDeviceType);
             }
 
-            if (0x102019A == deviceType)
+            if (BaseCANDevice.device_type_dis_inclino_dynamic_c2 == deviceType)
             {
                 // 2 channel DI with filter
                 return (BaseCANDevice)Activator.CreateInstance(DI_CANDeviceType);
             }
-            if (0x1010000 == deviceType)
+            if (BaseCANDevice.device_type_dis_inclino_dynamic_c1_no_profile == deviceType)
             {
                 // 1 channel DI
                 return (BaseCANDevice)Activator.CreateInstance(DI_CANDeviceType);
             }
 
-            if (0x1020000 == deviceType)
+            if (BaseCANDevice.device_type_dis_inclino_dynamic_c2_no_profile == deviceType)
             {
                 // 1 channel DI
                 return (BaseCANDevice)Activator.CreateInstance(DI_CANDeviceType);
             }
 
-            if (0x4019A == deviceType)
+            if (BaseCANDevice.device_type_posital_dynamic == deviceType)
             {
                 var bc = new BaseCANDevice();
                 if(bc.Options == null)
@@ -545,9 +543,9 @@ namespace Dorlarel.Communication.CAN
                 return bc;
             }
 
-            if (0x40191 == deviceType)
+            if (BaseCANDevice.device_type_dis_qg65 == deviceType)
             {
-                return new Dorlarel.Communication.CAN.Devices.QG65_CANDevice();
+                return new QG65_CANDevice();
             }
 
             logger.Warn($"Creating DI CANDevice for devicetype {deviceType:X8}. Expecting a specialized device here");
@@ -563,8 +561,8 @@ namespace Dorlarel.Communication.CAN
         {
             lock (FoundDevices.OverallLock)
             {
-                var resultingNode =  FoundDevices.FindExact(n => n.NodeId == nodeId || n.NodeId == 255);
-                if (resultingNode != null && resultingNode.NodeId == 255)
+                var resultingNode =  FoundDevices.FindExact(n => n.NodeId == nodeId || n.NodeId == BaseCANDevice.unknown_node);
+                if (resultingNode != null && resultingNode.NodeId == BaseCANDevice.unknown_node)
                 {
                     resultingNode.NodeId = nodeId;                    
                 }
@@ -588,8 +586,8 @@ namespace Dorlarel.Communication.CAN
 
             lock (FoundDevices.OverallLock)
             {
-                var resultingNode = FoundDevices.FindExact(n => n.NodeId == networkEntry.NodeId || n.NodeId == 255);
-                if (resultingNode != null && resultingNode.NodeId == 255)
+                var resultingNode = FoundDevices.FindExact(n => n.NodeId == networkEntry.NodeId || n.NodeId == BaseCANDevice.unknown_node);
+                if (resultingNode != null && resultingNode.NodeId == BaseCANDevice.unknown_node)
                 {
                     resultingNode.NodeId = networkEntry.NodeId;
                 }
@@ -625,8 +623,6 @@ namespace Dorlarel.Communication.CAN
         /// <param name="GoStatus"></param>
         public void NetworkManagement(byte nodeId, NMTCommand GoStatus)
         {
-            var logger = NLog.LogManager.GetCurrentClassLogger();
-
             logger.Debug($"Send NMT '{GoStatus}' message to node(s) {nodeId:X2}");
 
             TPCANMsg CANMsg = new TPCANMsg();
@@ -693,8 +689,7 @@ namespace Dorlarel.Communication.CAN
 
             TPCANMsg CANMsg = new TPCANMsg();
             CANMsg.DATA = new byte[8];
-            var id = nodeId + cob_sdo_receive;
-            CANMsg.ID = (uint)id;
+            CANMsg.ID = nodeId + cob_sdo_receive;
             CANMsg.LEN = 8;
             CANMsg.MSGTYPE = TPCANMessageType.PCAN_MESSAGE_STANDARD;
 
@@ -713,16 +708,16 @@ namespace Dorlarel.Communication.CAN
 
 
 
-            var x = (byte)(sdo_ccs_initiating_download | (sdo_expedited_transfer | sdo_data_size_specified | n));
+            var command = (byte)(sdo_ccs_initiating_download | (sdo_expedited_transfer | sdo_data_size_specified | n));
 
             if (size == 0)
             {
-                x = sdo_ccs_initiating_upload;
+                command = sdo_ccs_initiating_upload;
                 data = 0;
             }
 
 
-            CANMsg.DATA[0] = x;
+            CANMsg.DATA[0] = command;
 
             var indexBytes = BitConverter.GetBytes(index);
             CANMsg.DATA[1] = indexBytes[0];
@@ -777,14 +772,13 @@ namespace Dorlarel.Communication.CAN
         {
             TPCANMsg CANMsg = new TPCANMsg();
             CANMsg.DATA = new byte[8];
-            var id = nodeId + cob_sdo_receive;
-            CANMsg.ID = (uint)id;
+            CANMsg.ID = nodeId + cob_sdo_receive;
             CANMsg.LEN = 8;
             CANMsg.MSGTYPE = TPCANMessageType.PCAN_MESSAGE_STANDARD;
 
-            var x = (byte)(sdo_ccs_segment_upload | toggle);
+            var command = (byte)(sdo_ccs_segment_upload | toggle);
 
-            CANMsg.DATA[0] = x;
+            CANMsg.DATA[0] = command;
             CANMsg.DATA[1] = 0;
             CANMsg.DATA[2] = 0;
             CANMsg.DATA[3] = 0;

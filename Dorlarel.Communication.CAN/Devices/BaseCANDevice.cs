@@ -148,60 +148,60 @@ namespace Dorlarel.Communication.CAN.Devices
             // This placeholder entry lets lists of mappable objects offer an empty choice.
             Objects.Add(new CANObject(0x0000, 0x00, DataType.Unsigned8, 0, "<none>", true));
 
-            Objects.Add(new CANObject(od_index_identity, 0x02, DataType.Unsigned32, 32, "Product code", false, false, "Dorlarel.Shared.ProductCode"));
-            Objects.Add(new CANObject(od_index_identity, 0x04, DataType.Unsigned32, 32, "Serial no."));
-            Objects.Add(new CANObject(od_index_identity, 0x03, DataType.Unsigned32, 32, "Revision number", false,
+            Objects.Add(new CANObject(od_index_identity, od_subindex_identity_product_code, DataType.Unsigned32, 32, "Product code", false, false, "Dorlarel.Shared.ProductCode"));
+            Objects.Add(new CANObject(od_index_identity, od_subindex_identity_serial_no, DataType.Unsigned32, 32, "Serial no."));
+            Objects.Add(new CANObject(od_index_identity, od_subindex_identity_revision_number, DataType.Unsigned32, 32, "Revision number", false,
                 false, "X8"));
-            Objects.Add(new CANObject(od_index_device_type, 0x00, DataType.Unsigned32, 32, "Device type"));
-            Objects.Add(new CANObject(od_index_startup_behaviour, 0x00, DataType.Unsigned32, 32, "NMT startup behaviour", false, false, "Dorlarel.Shared.NMTStartupBehaviour"));
-            Objects.Add(new CANObject(od_index_error_register, 0x00, DataType.Unsigned8, 8, "Error register", true));
-            Objects.Add(new CANObject(od_index_high_resolution_timestamp, 0x00, DataType.Unsigned32, 32,
+            Objects.Add(new CANObject(od_index_device_type, od_subindex_device_type, DataType.Unsigned32, 32, "Device type"));
+            Objects.Add(new CANObject(od_index_startup_behaviour, od_subindex_startup_behaviour, DataType.Unsigned32, 32, "NMT startup behaviour", false, false, "Dorlarel.Shared.NMTStartupBehaviour"));
+            Objects.Add(new CANObject(od_index_error_register, od_subindex_error_register, DataType.Unsigned8, 8, "Error register", true));
+            Objects.Add(new CANObject(od_index_high_resolution_timestamp, od_subindex_high_resolution_timestamp, DataType.Unsigned32, 32,
                 "High Resolution Timestamp", true, false));
-            Objects.Add(new CANObject(od_index_manufacturer_status_register, 0x00, DataType.Unsigned32, 32,
+            Objects.Add(new CANObject(od_index_manufacturer_status_register, od_subindex_manufacturer_status_register, DataType.Unsigned32, 32,
                 "Manufacturer status register"));
             
-            Objects.Add(new CANObject(od_index_manufacturer_device_name, 0x00, DataType.String, 0,
+            Objects.Add(new CANObject(od_index_manufacturer_device_name, od_subindex_manufacturer_device_name, DataType.String, 0,
                 "Manufacturer device name"));
 
-            Objects.Add(new CANObject(od_index_heartbeat_time, 0x00, DataType.Unsigned16, 16,
+            Objects.Add(new CANObject(od_index_heartbeat_time, od_subindex_heartbeat_time, DataType.Unsigned16, 16,
                 "Heartbeat time (ms)"));
 
-            Objects.Add(new CANObject(od_index_error_behaviour, 0x01, DataType.Unsigned8, 8,
+            Objects.Add(new CANObject(od_index_error_behaviour, od_subindex_error_behaviour_communication_error, DataType.Unsigned8, 8,
                 "Error behaviour - communication error"));
-            Objects.Add(new CANObject(od_index_error_behaviour, 0x02, DataType.Unsigned8, 8,
+            Objects.Add(new CANObject(od_index_error_behaviour, od_subindex_error_behaviour_manufacturer_error, DataType.Unsigned8, 8,
                 "Error behaviour - manufacturer error"));
 
-            Objects.Add(new CANObject(od_index_manufacturer_hardware_version, 0x00, DataType.String, 0,
+            Objects.Add(new CANObject(od_index_manufacturer_hardware_version, od_subindex_manufacturer_hardware_version, DataType.String, 0,
                 "Manufacturer hardware version"));
-            Objects.Add(new CANObject(od_index_manufacturer_software_version, 0x00, DataType.String, 0,
+            Objects.Add(new CANObject(od_index_manufacturer_software_version, od_subindex_manufacturer_software_version, DataType.String, 0,
                 "Manufacturer software version"));
 
-            Objects.Add(new CANObject(od_index_store_parameters, 0x01, DataType.Unsigned32, 32, "Store all parameters", false, false, "X8"));
-            Objects.Add(new CANObject(od_index_store_parameters, 0x02, DataType.Unsigned32, 32, "Store communication parameters", false, false, "X8"));
+            Objects.Add(new CANObject(od_index_store_parameters, od_subindex_store_parameters_save_all, DataType.Unsigned32, 32, "Store all parameters", false, false, "X8"));
+            Objects.Add(new CANObject(od_index_store_parameters, od_subindex_store_parameters_save_communication, DataType.Unsigned32, 32, "Store communication parameters", false, false, "X8"));
 
-            Objects.Add(new CANObject(od_index_tpdo1, 0x01, DataType.Unsigned32, 32, "TPDO1 cobId", false, false, "X8"));
-            Objects.Add(new CANObject(od_index_tpdo1, 0x02, DataType.Unsigned8, 8, "TPDO1 transmission type", false, false, "Dorlarel.Shared.TransmissionType"));
-            Objects.Add(new CANObject(od_index_tpdo1, 0x03, DataType.Unsigned16, 16, "TPDO1 inhibit time"));
-            Objects.Add(new CANObject(od_index_tpdo1, 0x05, DataType.Unsigned16, 16, "TPDO1 event time"));
+            Objects.Add(new CANObject(od_index_tpdo1, od_subindex_tpdo1_cobid, DataType.Unsigned32, 32, "TPDO1 cobId", false, false, "X8"));
+            Objects.Add(new CANObject(od_index_tpdo1, od_subindex_tpdo1_transmission_type, DataType.Unsigned8, 8, "TPDO1 transmission type", false, false, "Dorlarel.Shared.TransmissionType"));
+            Objects.Add(new CANObject(od_index_tpdo1, od_subindex_tpdo1_inhibit_time, DataType.Unsigned16, 16, "TPDO1 inhibit time"));
+            Objects.Add(new CANObject(od_index_tpdo1, od_subindex_tpdo1_event_time, DataType.Unsigned16, 16, "TPDO1 event time"));
 
-            Objects.Add(new CANObject(od_index_tpdo2, 0x01, DataType.Unsigned32, 32, "TPDO2 cobId", false, false, "X8"));
-            Objects.Add(new CANObject(od_index_tpdo2, 0x02, DataType.Unsigned8, 8, "TPDO2 transmission type", false, false, "Dorlarel.Shared.TransmissionType"));
-            Objects.Add(new CANObject(od_index_tpdo2, 0x03, DataType.Unsigned16, 16, "TPDO2 inhibit time"));
-            Objects.Add(new CANObject(od_index_tpdo2, 0x05, DataType.Unsigned16, 16, "TPDO2 event time"));
+            Objects.Add(new CANObject(od_index_tpdo2, od_subindex_tpdo2_cobid, DataType.Unsigned32, 32, "TPDO2 cobId", false, false, "X8"));
+            Objects.Add(new CANObject(od_index_tpdo2, od_subindex_tpdo2_transmission_type, DataType.Unsigned8, 8, "TPDO2 transmission type", false, false, "Dorlarel.Shared.TransmissionType"));
+            Objects.Add(new CANObject(od_index_tpdo2, od_subindex_tpdo2_inhibit_time, DataType.Unsigned16, 16, "TPDO2 inhibit time"));
+            Objects.Add(new CANObject(od_index_tpdo2, od_subindex_tpdo2_event_time, DataType.Unsigned16, 16, "TPDO2 event time"));
 
-            Objects.Add(new CANObject(od_index_tpdo1_mapping, 0x00, DataType.Unsigned8, 8, "TPDO1 mapping no. of entries"));
-            Objects.Add(new CANObject(od_index_tpdo1_mapping, 0x01, DataType.Unsigned32, 32, "TPDO1 mapping object1", false, false, "X8"));
-            Objects.Add(new CANObject(od_index_tpdo1_mapping, 0x02, DataType.Unsigned32, 32, "TPDO1 mapping object2", false, false, "X8"));
-            Objects.Add(new CANObject(od_index_tpdo1_mapping, 0x03, DataType.Unsigned32, 32, "TPDO1 mapping object3", false, false, "X8"));
-            Objects.Add(new CANObject(od_index_tpdo1_mapping, 0x04, DataType.Unsigned32, 32, "TPDO1 mapping object4", false, false, "X8"));
-            Objects.Add(new CANObject(od_index_tpdo2_mapping, 0x00, DataType.Unsigned8, 8, "TPDO2 mapping no. of entries"));
-            Objects.Add(new CANObject(od_index_tpdo2_mapping, 0x01, DataType.Unsigned32, 32, "TPDO2 mapping object1", false, false, "X8"));
-            Objects.Add(new CANObject(od_index_tpdo2_mapping, 0x02, DataType.Unsigned32, 32, "TPDO2 mapping object2", false, false, "X8"));
-            Objects.Add(new CANObject(od_index_tpdo2_mapping, 0x03, DataType.Unsigned32, 32, "TPDO2 mapping object3", false, false, "X8"));
-            Objects.Add(new CANObject(od_index_tpdo2_mapping, 0x04, DataType.Unsigned32, 32, "TPDO2 mapping object4", false, false, "X8"));
+            Objects.Add(new CANObject(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_no_of_entries, DataType.Unsigned8, 8, "TPDO1 mapping no. of entries"));
+            Objects.Add(new CANObject(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_object1, DataType.Unsigned32, 32, "TPDO1 mapping object1", false, false, "X8"));
+            Objects.Add(new CANObject(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_object2, DataType.Unsigned32, 32, "TPDO1 mapping object2", false, false, "X8"));
+            Objects.Add(new CANObject(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_object3, DataType.Unsigned32, 32, "TPDO1 mapping object3", false, false, "X8"));
+            Objects.Add(new CANObject(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_object4, DataType.Unsigned32, 32, "TPDO1 mapping object4", false, false, "X8"));
+            Objects.Add(new CANObject(od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_no_of_entries, DataType.Unsigned8, 8, "TPDO2 mapping no. of entries"));
+            Objects.Add(new CANObject(od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_object1, DataType.Unsigned32, 32, "TPDO2 mapping object1", false, false, "X8"));
+            Objects.Add(new CANObject(od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_object2, DataType.Unsigned32, 32, "TPDO2 mapping object2", false, false, "X8"));
+            Objects.Add(new CANObject(od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_object3, DataType.Unsigned32, 32, "TPDO2 mapping object3", false, false, "X8"));
+            Objects.Add(new CANObject(od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_object4, DataType.Unsigned32, 32, "TPDO2 mapping object4", false, false, "X8"));
 
-            Objects.Add(new CANObject(od_index_node_id, 0x00, DataType.Unsigned8, 8, "Node id", false, false, "X2"));
-            Objects.Add(new CANObject(od_index_baudrate, 0x00, DataType.Unsigned8, 8, "Baudrate"));
+            Objects.Add(new CANObject(od_index_node_id, od_subindex_node_id, DataType.Unsigned8, 8, "Node id", false, false, "X2"));
+            Objects.Add(new CANObject(od_index_baudrate, od_subindex_baudrate, DataType.Unsigned8, 8, "Baudrate"));
 
 
 
@@ -229,8 +229,8 @@ namespace Dorlarel.Communication.CAN.Devices
 
         public void RequestErrorStatusInfo()
         {
-            SDOMessage(od_index_error_register, 0x00, false);
-            SDOMessage(od_index_manufacturer_status_register, 0x00, false);
+            SDOMessage(od_index_error_register, od_subindex_error_register, false);
+            SDOMessage(od_index_manufacturer_status_register, od_subindex_manufacturer_status_register, false);
         }
 
         public virtual void RequestInfo()
@@ -240,43 +240,43 @@ namespace Dorlarel.Communication.CAN.Devices
             
              RequestErrorStatusInfo();
 
-             SDOMessage(od_index_identity, 0x04);
-             SDOMessage(od_index_identity, 0x01);
-             SDOMessage(od_index_identity, 0x02);
-             SDOMessage(od_index_identity, 0x03);
-             SDOMessage(od_index_manufacturer_device_name, 0x00);
-             SDOMessage(od_index_manufacturer_hardware_version, 0x00);
-             SDOMessage(od_index_manufacturer_software_version, 0x00);
-             SDOMessage(od_index_verify_configuration, 0x01);
-             SDOMessage(od_index_verify_configuration, 0x02);
+             SDOMessage(od_index_identity, od_subindex_identity_serial_no);
+             SDOMessage(od_index_identity, od_subindex_identity_vendor_code);
+             SDOMessage(od_index_identity, od_subindex_identity_product_code);
+             SDOMessage(od_index_identity, od_subindex_identity_revision_number);
+             SDOMessage(od_index_manufacturer_device_name, od_subindex_manufacturer_device_name);
+             SDOMessage(od_index_manufacturer_hardware_version, od_subindex_manufacturer_hardware_version);
+             SDOMessage(od_index_manufacturer_software_version, od_subindex_manufacturer_software_version);
+             SDOMessage(od_index_verify_configuration, od_subindex_verify_configuration_date);
+             SDOMessage(od_index_verify_configuration, od_subindex_verify_configuration_time);
 
-             SDOMessage(od_index_heartbeat_time, 0x00);
-             SDOMessage(od_index_error_behaviour, 0x01);
-             SDOMessage(od_index_error_behaviour, 0x02);
-             SDOMessage(od_index_startup_behaviour, 0x00);
-             SDOMessage(od_index_tpdo1, 0x01);
-             SDOMessage(od_index_tpdo1, 0x02);
-             SDOMessage(od_index_tpdo1, 0x03);
-             SDOMessage(od_index_tpdo1, 0x05);
-             SDOMessage(od_index_tpdo1_mapping, 0x00);
-             SDOMessage(od_index_tpdo1_mapping, 0x01);
-             SDOMessage(od_index_tpdo1_mapping, 0x02);
-             SDOMessage(od_index_tpdo1_mapping, 0x03);
-             SDOMessage(od_index_tpdo1_mapping, 0x04);
+             SDOMessage(od_index_heartbeat_time, od_subindex_heartbeat_time);
+             SDOMessage(od_index_error_behaviour, od_subindex_error_behaviour_communication_error);
+             SDOMessage(od_index_error_behaviour, od_subindex_error_behaviour_manufacturer_error);
+             SDOMessage(od_index_startup_behaviour, od_subindex_startup_behaviour);
+             SDOMessage(od_index_tpdo1, od_subindex_tpdo1_cobid);
+             SDOMessage(od_index_tpdo1, od_subindex_tpdo1_transmission_type);
+             SDOMessage(od_index_tpdo1, od_subindex_tpdo1_inhibit_time);
+             SDOMessage(od_index_tpdo1, od_subindex_tpdo1_event_time);
+             SDOMessage(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_no_of_entries);
+             SDOMessage(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_object1);
+             SDOMessage(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_object2);
+             SDOMessage(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_object3);
+             SDOMessage(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_object4);
 
              // These TPDO2 reads go straight to the handler, so they do not clear DataReceived on
              // the matching objects the way SDOMessage does.
-             comm.SDOMessage(this.NodeId, od_index_tpdo2, 0x01);
-             comm.SDOMessage(this.NodeId, od_index_tpdo2, 0x02);
-             comm.SDOMessage(this.NodeId, od_index_tpdo2, 0x05);
-             comm.SDOMessage(this.NodeId, od_index_tpdo2_mapping, 0x00);
-             comm.SDOMessage(this.NodeId, od_index_tpdo2_mapping, 0x01);
-             comm.SDOMessage(this.NodeId, od_index_tpdo2_mapping, 0x02);
-             comm.SDOMessage(this.NodeId, od_index_tpdo2_mapping, 0x03);
-             comm.SDOMessage(this.NodeId, od_index_tpdo2_mapping, 0x04);
+             comm.SDOMessage(this.NodeId, od_index_tpdo2, od_subindex_tpdo2_cobid);
+             comm.SDOMessage(this.NodeId, od_index_tpdo2, od_subindex_tpdo2_transmission_type);
+             comm.SDOMessage(this.NodeId, od_index_tpdo2, od_subindex_tpdo2_event_time);
+             comm.SDOMessage(this.NodeId, od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_no_of_entries);
+             comm.SDOMessage(this.NodeId, od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_object1);
+             comm.SDOMessage(this.NodeId, od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_object2);
+             comm.SDOMessage(this.NodeId, od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_object3);
+             comm.SDOMessage(this.NodeId, od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_object4);
 
-             SDOMessage(od_index_node_id, 0x00);
-             SDOMessage(od_index_baudrate, 0x00);
+             SDOMessage(od_index_node_id, od_subindex_node_id);
+             SDOMessage(od_index_baudrate, od_subindex_baudrate);
         }
 
         public List<CANObject> MappableObjects
@@ -293,7 +293,7 @@ namespace Dorlarel.Communication.CAN.Devices
             // request's answer can be routed back here.
             comm.HandleDevice(this);
             waitingForSDOAnswer = false;
-            comm.SDOMessage(this.NodeId, od_index_identity, 0x04);
+            comm.SDOMessage(this.NodeId, od_index_identity, od_subindex_identity_serial_no);
         }
 
         public override void Disconnect()
@@ -365,7 +365,7 @@ namespace Dorlarel.Communication.CAN.Devices
 
             // The data bytes are little-endian. Bytes marked as unused are left out, so they add
             // no stray high bits to the value.
-            UInt32 data = (UInt32)msg.DATA[4];
+            UInt32 data = msg.DATA[4];
             if (unusedBytes < 3)
             {
                 data = data + ((UInt32)msg.DATA[5] << 8);
@@ -435,14 +435,12 @@ namespace Dorlarel.Communication.CAN.Devices
         {
             // The high byte is shifted in above the low byte and the result is read as two's
             // complement. For example 0xFF,0x9C gives -100.
-            short value = (short)((msb << 8) + lsb);
-            return value;
+            return (short)((msb << 8) + lsb);
         }
 
         protected static ushort ConvertToUshort(byte msb, byte lsb)
         {
-            ushort value = (ushort)((msb << 8) + lsb);
-            return value;
+            return (ushort)((msb << 8) + lsb);
         }
 
         private enum Slope
@@ -472,7 +470,7 @@ namespace Dorlarel.Communication.CAN.Devices
                 {
                     if (Options.LongitudinalOffset != null)
                     {
-                        calcValue = calcValue + (decimal)Options.LongitudinalOffset.Value;
+                        calcValue = calcValue + Options.LongitudinalOffset.Value;
                     }
                 }
 
@@ -480,7 +478,7 @@ namespace Dorlarel.Communication.CAN.Devices
                 {
                     if (Options.LateralOffset != null)
                     {
-                        calcValue = calcValue + (decimal)Options.LateralOffset.Value;
+                        calcValue = calcValue + Options.LateralOffset.Value;
                     }
                 }
             }
@@ -581,9 +579,9 @@ namespace Dorlarel.Communication.CAN.Devices
         private void ReadDeviceOptions()
         {
             string filepath = @".\nodeinfo.json";
-            if (System.IO.File.Exists(@filepath))
+            if (System.IO.File.Exists(filepath))
             {
-                var jsonString = System.IO.File.ReadAllText(@filepath);
+                var jsonString = System.IO.File.ReadAllText(filepath);
                 var res = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Shared.DeviceOptions>>(jsonString);
                 var device_options = res.Where(x => x.NodeId == NodeId).FirstOrDefault();
                 // When options already exist, only the non-null values from the file overwrite
@@ -618,15 +616,15 @@ namespace Dorlarel.Communication.CAN.Devices
             
         }
 
-        public string DeviceName => GetRegisterDataAsString(od_index_manufacturer_device_name, 0);
-        public string HardwareVersion => GetRegisterDataAsString(od_index_manufacturer_hardware_version, 0);
+        public string DeviceName => GetRegisterDataAsString(od_index_manufacturer_device_name, od_subindex_manufacturer_device_name);
+        public string HardwareVersion => GetRegisterDataAsString(od_index_manufacturer_hardware_version, od_subindex_manufacturer_hardware_version);
 
         public DateTime? ConfigurationTimeStamp
         {
             get
             {
-                UInt32 days = GetRegisterData(od_index_verify_configuration, 0x01);
-                UInt32 ms = GetRegisterData(od_index_verify_configuration, 0x02);
+                UInt32 days = GetRegisterData(od_index_verify_configuration, od_subindex_verify_configuration_date);
+                UInt32 ms = GetRegisterData(od_index_verify_configuration, od_subindex_verify_configuration_time);
 
                 try
                 {
@@ -701,10 +699,10 @@ namespace Dorlarel.Communication.CAN.Devices
 
         protected override string GetVersionDescription()
         {
-            string version = GetRegisterDataAsString(od_index_manufacturer_software_version, 0);
+            string version = GetRegisterDataAsString(od_index_manufacturer_software_version, od_subindex_manufacturer_software_version);
             if (string.IsNullOrEmpty(version))
             {
-                var revision = GetRegisterData(od_index_identity, 0x03);
+                var revision = GetRegisterData(od_index_identity, od_subindex_identity_revision_number);
                 // As a fallback, bits 16-23 of the revision number give the major part in hex and
                 // the low byte gives the minor part in decimal. For example 0x00020005 gives "V
                 // 02.5".
@@ -717,11 +715,11 @@ namespace Dorlarel.Communication.CAN.Devices
         {
             get
             {
-                return GetRegisterData(od_index_device_type, 0x00);
+                return GetRegisterData(od_index_device_type, od_subindex_device_type);
             }
             set
             {
-                UInt32 multiplexor = CreateMultiplexorKey(od_index_device_type, 0x00);
+                UInt32 multiplexor = CreateMultiplexorKey(od_index_device_type, od_subindex_device_type);
 
                 logger.Info(String.Format("Set DeviceType: 0x{0:X8}", value));
 
@@ -739,40 +737,40 @@ namespace Dorlarel.Communication.CAN.Devices
         public DateTime? LastHeartbeat { get; set; }
         public NMTState? State { get; set; }
 
-        public NMTStartupBehaviour StartupBehaviour => (NMTStartupBehaviour)(Byte)GetRegisterData(od_index_startup_behaviour, 0x00);
-        public UInt32 HeartbeatTime => GetRegisterData(od_index_heartbeat_time, 0x00);
+        public NMTStartupBehaviour StartupBehaviour => (NMTStartupBehaviour)(Byte)GetRegisterData(od_index_startup_behaviour, od_subindex_startup_behaviour);
+        public UInt32 HeartbeatTime => GetRegisterData(od_index_heartbeat_time, od_subindex_heartbeat_time);
 
-        public override int SerialNo => (int)GetRegisterData(od_index_identity, 0x04);
+        public override int SerialNo => (int)GetRegisterData(od_index_identity, od_subindex_identity_serial_no);
 
-        public UInt32 TPDO1CobId => GetRegisterData(od_index_tpdo1, 0x01);
-        public TransmissionType TPDO1TransmissionType => (TransmissionType)(Byte)GetRegisterData(od_index_tpdo1, 0x02);
+        public UInt32 TPDO1CobId => GetRegisterData(od_index_tpdo1, od_subindex_tpdo1_cobid);
+        public TransmissionType TPDO1TransmissionType => (TransmissionType)(Byte)GetRegisterData(od_index_tpdo1, od_subindex_tpdo1_transmission_type);
 
         /// <summary>
         /// Event time is a 16-bit object, so only the low 16 bits of the stored value are kept.
         /// </summary>
-        public UInt32 TPDO1EventTime => GetRegisterData(od_index_tpdo1, 0x05) & 0xFFFF;
-        public UInt32 TPDO1MappingObject1 => (GetRegisterData(od_index_tpdo1_mapping, 0x01));
-        public UInt32 TPDO1MappingObject2 => (GetRegisterData(od_index_tpdo1_mapping, 0x02));
-        public UInt32 TPDO1MappingObject3 => (GetRegisterData(od_index_tpdo1_mapping, 0x03));
-        public UInt32 TPDO1MappingObject4 => (GetRegisterData(od_index_tpdo1_mapping, 0x04));
+        public UInt32 TPDO1EventTime => GetRegisterData(od_index_tpdo1, od_subindex_tpdo1_event_time) & 0xFFFF;
+        public UInt32 TPDO1MappingObject1 => (GetRegisterData(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_object1));
+        public UInt32 TPDO1MappingObject2 => (GetRegisterData(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_object2));
+        public UInt32 TPDO1MappingObject3 => (GetRegisterData(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_object3));
+        public UInt32 TPDO1MappingObject4 => (GetRegisterData(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_object4));
 
-        public UInt32 TPDO2CobId => GetRegisterData(od_index_tpdo2, 0x01);
-        public TransmissionType TPDO2TransmissionType => (TransmissionType)(Byte)GetRegisterData(od_index_tpdo2, 0x02);
+        public UInt32 TPDO2CobId => GetRegisterData(od_index_tpdo2, od_subindex_tpdo2_cobid);
+        public TransmissionType TPDO2TransmissionType => (TransmissionType)(Byte)GetRegisterData(od_index_tpdo2, od_subindex_tpdo2_transmission_type);
 
-        public UInt32 TPDO2EventTime => GetRegisterData(od_index_tpdo2, 0x05) & 0xFFFF;
-        public UInt32 TPDO2MappingObject1 => (GetRegisterData(od_index_tpdo2_mapping, 0x01));
-        public UInt32 TPDO2MappingObject2 => (GetRegisterData(od_index_tpdo2_mapping, 0x02));
-        public UInt32 TPDO2MappingObject3 => (GetRegisterData(od_index_tpdo2_mapping, 0x03));
-        public UInt32 TPDO2MappingObject4 => (GetRegisterData(od_index_tpdo2_mapping, 0x04));
+        public UInt32 TPDO2EventTime => GetRegisterData(od_index_tpdo2, od_subindex_tpdo2_event_time) & 0xFFFF;
+        public UInt32 TPDO2MappingObject1 => (GetRegisterData(od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_object1));
+        public UInt32 TPDO2MappingObject2 => (GetRegisterData(od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_object2));
+        public UInt32 TPDO2MappingObject3 => (GetRegisterData(od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_object3));
+        public UInt32 TPDO2MappingObject4 => (GetRegisterData(od_index_tpdo2_mapping, od_subindex_tpdo2_mapping_object4));
 
-        public VendorCode VendorCode => (VendorCode)(int)(GetRegisterData(od_index_identity, 0x01));
-        public ProductCode ProductCode => (ProductCode)(int)(GetRegisterData(od_index_identity, 0x02));
+        public VendorCode VendorCode => (VendorCode)GetRegisterData(od_index_identity, od_subindex_identity_vendor_code);
+        public ProductCode ProductCode => (ProductCode)GetRegisterData(od_index_identity, od_subindex_identity_product_code);
 
-        public ErrorBehaviour CommunicationErrorBehaviour => (ErrorBehaviour)(byte)GetRegisterData(od_index_error_behaviour, 0x01);
-        public ErrorBehaviour ManufacturerErrorBehaviour => (ErrorBehaviour)(byte)GetRegisterData(od_index_error_behaviour, 0x02);
+        public ErrorBehaviour CommunicationErrorBehaviour => (ErrorBehaviour)(byte)GetRegisterData(od_index_error_behaviour, od_subindex_error_behaviour_communication_error);
+        public ErrorBehaviour ManufacturerErrorBehaviour => (ErrorBehaviour)(byte)GetRegisterData(od_index_error_behaviour, od_subindex_error_behaviour_manufacturer_error);
 
-        public Byte ErrorRegister => (byte)GetRegisterData(od_index_error_register, 0x00);
-        public UInt32 ManufacturerStatusRegister => GetRegisterData(od_index_manufacturer_status_register, 0x00);
+        public Byte ErrorRegister => (byte)GetRegisterData(od_index_error_register, od_subindex_error_register);
+        public UInt32 ManufacturerStatusRegister => GetRegisterData(od_index_manufacturer_status_register, od_subindex_manufacturer_status_register);
 
         public bool DI
         {
@@ -793,8 +791,8 @@ namespace Dorlarel.Communication.CAN.Devices
         private void FindSlopeIndices()
         {
             // Worked out in locals, so a reader on another thread never sees the indices reset.
-            int indexOfLongitudinal = -1;
-            int indexOfLateral = -1;
+            int indexOfLongitudinal = INDEX_NOT_FOUND;
+            int indexOfLateral = INDEX_NOT_FOUND;
 
             UInt32 numEntries = 0;
             UInt32 noEntriesMultiplexor = CreateMultiplexorKey(od_index_tpdo1_mapping, od_subindex_tpdo1_mapping_no_of_entries);
@@ -862,9 +860,9 @@ namespace Dorlarel.Communication.CAN.Devices
             // If a lateral slope is mapped, the measurement always gets two slots, even when no
             // longitudinal slope is mapped.
             byte dataObjects = 0;
-            if (-1 != startIndexOfLongitudinal)
+            if (INDEX_NOT_FOUND != startIndexOfLongitudinal)
                 dataObjects = 1;
-            if (-1 != startIndexOfLateral)
+            if (INDEX_NOT_FOUND != startIndexOfLateral)
                 dataObjects = 2;
 
             if (dataObjects == 0)
@@ -874,29 +872,11 @@ namespace Dorlarel.Communication.CAN.Devices
 
             byte[] data = item[0];
 
-            bool forceUnsigned;
-
-            if (Options != null)
-            {
-                if (Options.DataTypeSlope != null)
-                {
-                    forceUnsigned = Options.DataTypeSlope.ToLower().Equals("unsigned");
-                }
-                else
-                {
-                    forceUnsigned = false;
-                }
-            }
-            else
-            {
-                forceUnsigned = false;
-            }
-
-            if (startIndexOfLongitudinal != -1)
+            if (startIndexOfLongitudinal != INDEX_NOT_FOUND)
             {
                 res.Inclination[0] = CalculateSlopeValue(LongitudinalObject, startIndexOfLongitudinal, data, Slope.Longitudinal);                  
             }
-            if (startIndexOfLateral != -1)
+            if (startIndexOfLateral != INDEX_NOT_FOUND)
             {
                 res.Inclination[1] = CalculateSlopeValue(LateralObject, startIndexOfLateral, data, Slope.Lateral);
             }
@@ -1067,8 +1047,8 @@ namespace Dorlarel.Communication.CAN.Devices
 
             logger.Trace($"WriteConfigurationTimestamp: node={nodeId}, days={sinceDays}, milliseconds={milisec}");
 
-            SDOMessage(od_index_verify_configuration, 0x01, sinceDays, 4);
-            SDOMessage(od_index_verify_configuration, 0x02, milisec, 4);
+            SDOMessage(od_index_verify_configuration, od_subindex_verify_configuration_date, sinceDays, 4);
+            SDOMessage(od_index_verify_configuration, od_subindex_verify_configuration_time, milisec, 4);
         }
 
         public virtual void StoreAllParameters(byte nodeId, int waitTime=5000, bool requestInfo=true)
@@ -1077,7 +1057,7 @@ namespace Dorlarel.Communication.CAN.Devices
 
             // The store command only runs when the expected signature value is written to subindex
             // 1 of object 0x1010.
-            SDOMessage(od_index_store_parameters, 0x01, 0x65766173, 0x04);
+            SDOMessage(od_index_store_parameters, od_subindex_store_parameters_save_all, 0x65766173, 0x04);
 
             // The device is given time to finish saving before it is queried again.
             System.Threading.Thread.Sleep(waitTime);

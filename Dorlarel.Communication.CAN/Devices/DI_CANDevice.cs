@@ -129,9 +129,7 @@ namespace Dorlarel.Communication.CAN.Devices
         public const byte od_subindex_acceleration_z_offset_value = 0x00;
 
         /// <summary>
-        /// One index with fifteen subindexes of live measurements. Subindexes 0x0E and 0x0F are
-        /// also used by number in the sub-list setup at the end of the constructor, so renumbering
-        /// them needs both places changed.
+        /// One index with fifteen subindexes of live measurements.
         /// </summary>
         public const int od_index_data = 0x6401;
         public const byte od_subindex_data_x_acceleration = 0x01;
@@ -277,10 +275,10 @@ namespace Dorlarel.Communication.CAN.Devices
             // These calls group the signed slope (subindex 0) and the 0-360 slope from the data
             // index, so each axis is reached through one list. Subindex 0x0E is the longitudinal
             // axis and 0x0F the lateral axis.
-            AddToSubList(LongitudinalObjects, od_index_longitudinal_slope, 0x00);
-            AddToSubList(LongitudinalObjects, od_index_data, 0x0E);
-            AddToSubList(LateralObjects, od_index_lateral_slope, 0x00);
-            AddToSubList(LateralObjects, od_index_data, 0x0F);
+            AddToSubList(LongitudinalObjects, od_index_longitudinal_slope, od_subindex_longitudinal_slope);
+            AddToSubList(LongitudinalObjects, od_index_data, od_subindex_data_slope360_longitudinal);
+            AddToSubList(LateralObjects, od_index_lateral_slope, od_subindex_lateral_slope);
+            AddToSubList(LateralObjects, od_index_data, od_subindex_data_slope360_lateral);
         }
 
         /// <summary>

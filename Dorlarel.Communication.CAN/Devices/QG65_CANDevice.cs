@@ -49,21 +49,21 @@ namespace Dorlarel.Communication.CAN.Devices
 		public QG65_CANDevice()
 		{
 			//index 0x2300
-			Objects.Add(new CANObject(od_index_store_user_parameters, 0, DataType.Unsigned8, 8, "Store user parameters", false, false, ""));
+			Objects.Add(new CANObject(od_index_store_user_parameters, od_subindex_store_user_parameters, DataType.Unsigned8, 8, "Store user parameters", false, false, ""));
 			//index 0x3006
-			Objects.Add(new CANObject(od_index_temperature_compensation_enable, 0, DataType.Integer8, 8, "Temperature compensation enable", false, false, ""));
+			Objects.Add(new CANObject(od_index_temperature_compensation_enable, od_subindex_temperature_compensation_enable, DataType.Integer8, 8, "Temperature compensation enable", false, false, ""));
 			//index 0x3009
-			Objects.Add(new CANObject(od_index_lookup_table_enable, 0, DataType.Integer8, 8, "Lookup table enable", false, false, ""));
+			Objects.Add(new CANObject(od_index_lookup_table_enable, od_subindex_lookup_table_enable, DataType.Integer8, 8, "Lookup table enable", false, false, ""));
 			//index 0x300E
-			Objects.Add(new CANObject(od_index_filter_time, 0, DataType.Unsigned16, 16, "Filtertime in ms for 1st order lowpass filter. Freq = 1 / 2 π t", false, false, ""));
+			Objects.Add(new CANObject(od_index_filter_time, od_subindex_filter_time, DataType.Unsigned16, 16, "Filtertime in ms for 1st order lowpass filter. Freq = 1 / 2 π t", false, false, ""));
 			//index 0x3010
-			Objects.Add(new CANObject(od_index_zerocal_offset_value, 0, DataType.Integer16, 16, "The zerocal offset value", false, false, ""));
+			Objects.Add(new CANObject(od_index_zerocal_offset_value, od_subindex_zerocal_offset_value, DataType.Integer16, 16, "The zerocal offset value", false, false, ""));
 			//index 0x3012
-			Objects.Add(new CANObject(od_index_zerocal_limit_x, 0, DataType.Unsigned16, 16, "Limit for zerocal X", false, false, ""));
+			Objects.Add(new CANObject(od_index_zerocal_limit_x, od_subindex_zerocal_limit_x, DataType.Unsigned16, 16, "Limit for zerocal X", false, false, ""));
 			//index 0x3013
-			Objects.Add(new CANObject(od_index_zerocal_limit_y, 0, DataType.Unsigned16, 16, "Limit for zerocal Y", false, false, ""));
+			Objects.Add(new CANObject(od_index_zerocal_limit_y, od_subindex_zerocal_limit_y, DataType.Unsigned16, 16, "Limit for zerocal Y", false, false, ""));
 			//index 0x3014
-			Objects.Add(new CANObject(od_index_filter_counts, 0, DataType.Unsigned8, 8, "Filter counts", false, false, ""));
+			Objects.Add(new CANObject(od_index_filter_counts, od_subindex_filter_counts, DataType.Unsigned8, 8, "Filter counts", false, false, ""));
 			//index 0x6401
 			Objects.Add(new CANObject(od_index_data, 1, DataType.Unsigned16, 16, "Inclination X [Range 0 - 360]", true, false, ""));
 			// Angle readings are passed true where the settings are passed false; temperature at 7
@@ -88,13 +88,13 @@ namespace Dorlarel.Communication.CAN.Devices
 		{
 			base.RequestInfo();
 
-			SDOMessage(od_index_temperature_compensation_enable, 0, true);
-			SDOMessage(od_index_lookup_table_enable, 0, true);
-			SDOMessage(od_index_filter_time, 0, true);
-			SDOMessage(od_index_zerocal_offset_value, 0, true);
-			SDOMessage(od_index_zerocal_limit_x, 0, true);
-			SDOMessage(od_index_zerocal_limit_y, 0, true);
-			SDOMessage(od_index_filter_counts, 0, true);
+			SDOMessage(od_index_temperature_compensation_enable, od_subindex_temperature_compensation_enable, true);
+			SDOMessage(od_index_lookup_table_enable, od_subindex_lookup_table_enable, true);
+			SDOMessage(od_index_filter_time, od_subindex_filter_time, true);
+			SDOMessage(od_index_zerocal_offset_value, od_subindex_zerocal_offset_value, true);
+			SDOMessage(od_index_zerocal_limit_x, od_subindex_zerocal_limit_x, true);
+			SDOMessage(od_index_zerocal_limit_y, od_subindex_zerocal_limit_y, true);
+			SDOMessage(od_index_filter_counts, od_subindex_filter_counts, true);
 		}
 
 
