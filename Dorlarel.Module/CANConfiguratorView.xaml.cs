@@ -100,8 +100,8 @@ namespace Dorlarel.Module
 
 			// This set is red devices plus those that are neither Operational nor without state.
 			// Their lines are removed; the next loop plots the others.
-			var devices = vm.Devices.Where(i => (i.StatusColor == Brushes.Red) || !(i.State == null || i.State == Communication.CAN.NMTState.Operational)).ToList();
-			var devicesWithoutData = vm.Devices.Where(i => (i.StatusColor != Brushes.Red) && ((i.State == null || i.State == Communication.CAN.NMTState.Operational))).ToList();
+			var hiddenDevices = vm.Devices.Where(i => (i.StatusColor == Brushes.Red) || !(i.State == null || i.State == Communication.CAN.NMTState.Operational)).ToList();
+			var plottedDevices = vm.Devices.Where(i => (i.StatusColor != Brushes.Red) && ((i.State == null || i.State == Communication.CAN.NMTState.Operational))).ToList();
 
 			decimal dataMinLongitudinal;
 			decimal dataMaxLongitudinal;
@@ -128,7 +128,7 @@ namespace Dorlarel.Module
 			}
 
 
-			foreach (var dev in devices)
+			foreach (var dev in hiddenDevices)
 			{
 				var graphName = string.Format("longitudinal{0:X2}", dev.NodeId);
 				var graph = graphs.Where(x => x.Name.Equals(graphName)).FirstOrDefault();
@@ -150,7 +150,7 @@ namespace Dorlarel.Module
 
 			}
 
-			foreach (var dev in devicesWithoutData)
+			foreach (var dev in plottedDevices)
 			{
 				dev.MaxDataToStore = vm.SelectedDataPoint;
 
@@ -315,7 +315,7 @@ namespace Dorlarel.Module
 		{
 			// Lets the view model release resources when the view unloads. DataContexts without
 			// IClosing are ignored.
-			if ((DataContext as IClosing) is IClosing viewModel)
+			if (DataContext is IClosing viewModel)
 			{
 				viewModel.OnClosing();
 			}

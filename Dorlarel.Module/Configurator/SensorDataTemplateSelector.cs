@@ -1,3 +1,4 @@
+using Dorlarel.Communication.CAN.Devices;
 using Dorlarel.Module.Configurator.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
@@ -23,24 +24,20 @@ namespace Dorlarel.Module.Configurator
 
 
 			// Two DeviceType values share the DISDI template. Only one value maps to DISQG65.
-			if (viewModel.DeviceType == 16843162u)
+			if (viewModel.DeviceType == BaseCANDevice.device_type_dis_inclino_dynamic_c1)
 			{
-				DataTemplate template = element.FindResource("DISDI_ItemTemplate") as DataTemplate;
-				return template;
+				return element.FindResource("DISDI_ItemTemplate") as DataTemplate;
 			}
-			else if (viewModel.DeviceType == 16908698u)
+			else if (viewModel.DeviceType == BaseCANDevice.device_type_dis_inclino_dynamic_c2)
 			{
-				DataTemplate template = element.FindResource("DISDI_ItemTemplate") as DataTemplate;
-				return template;
+				return element.FindResource("DISDI_ItemTemplate") as DataTemplate;
 			}
-			else if (viewModel.DeviceType == 262545u)
+			else if (viewModel.DeviceType == BaseCANDevice.device_type_dis_qg65)
 			{
-				DataTemplate template = element.FindResource("DISQG65_ItemTemplate") as DataTemplate;
-				return template;
+				return element.FindResource("DISQG65_ItemTemplate") as DataTemplate;
 			}
 
-				DataTemplate templateOther = element.FindResource("DISDI_ItemTemplate") as DataTemplate;
-			return templateOther;
+			return element.FindResource("DISDI_ItemTemplate") as DataTemplate;
 		}
 	}
 }

@@ -136,10 +136,9 @@ namespace Dorlarel.Module.Configurator.ViewModels
 
                 MapCANDeviceNodeData(canNode, d);
 
-                var d_type = d.GetType();
                 // Matches the exact type, so subclasses of DI_CANDeviceViewModel get only the base
                 // mapping.
-                if (d_type == typeof(DI_CANDeviceViewModel))
+                if (d.GetType() == typeof(DI_CANDeviceViewModel))
                 {
                     try
                     {
@@ -488,8 +487,8 @@ namespace Dorlarel.Module.Configurator.ViewModels
             bool scanNodes = false;
             bool writeParameters = true;
             var diffs = this.Variances.ToList();
-            bool do_done = false;
-            bool band_done = false;
+            bool tpdo1MappingDone = false;
+            bool tpdo2MappingDone = false;
 
             foreach (var diff in diffs)
             {
@@ -550,252 +549,252 @@ namespace Dorlarel.Module.Configurator.ViewModels
                         this.SetOutputFilter(profile0, ((DI_CANDeviceViewModel)this.EditDevice).Profile0_OUTPUT_FILTER);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile0_MOVING_AVERAGE_TPDO1):
-                        this.SetTPDOMovingAverage(profile0, 0x07, ((DI_CANDeviceViewModel)this.EditDevice).Profile0_MOVING_AVERAGE_TPDO1);
+                        this.SetTPDOMovingAverage(profile0, DI_CANDevice.od_subindex_specific_application_profile_MOVING_AVERAGE_TPDO1, ((DI_CANDeviceViewModel)this.EditDevice).Profile0_MOVING_AVERAGE_TPDO1);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile0_MOVING_AVERAGE_TPDO2):
-                        this.SetTPDOMovingAverage(profile0, 0x08, ((DI_CANDeviceViewModel)this.EditDevice).Profile0_MOVING_AVERAGE_TPDO2);
+                        this.SetTPDOMovingAverage(profile0, DI_CANDevice.od_subindex_specific_application_profile_MOVING_AVERAGE_TPDO2, ((DI_CANDeviceViewModel)this.EditDevice).Profile0_MOVING_AVERAGE_TPDO2);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.Profile1_MAX_BETA):
-                        this.ChangeProfileValue(profile1, 0x01, ((DI_CANDeviceViewModel)this.EditDevice).Profile1_MAX_BETA);
+                        this.ChangeProfileValue(profile1, DI_CANDevice.od_subindex_specific_application_profile_MAX_BETA, ((DI_CANDeviceViewModel)this.EditDevice).Profile1_MAX_BETA);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile1_T_AN_FILTER):
-                        this.ChangeProfileValue(profile1, 0x02, ((DI_CANDeviceViewModel)this.EditDevice).Profile1_T_AN_FILTER);
+                        this.ChangeProfileValue(profile1, DI_CANDevice.od_subindex_specific_application_profile_T_AN_FILTER, ((DI_CANDeviceViewModel)this.EditDevice).Profile1_T_AN_FILTER);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile1_A_CONFIDENCE):
-                        this.ChangeProfileValue(profile1, 0x03, ((DI_CANDeviceViewModel)this.EditDevice).Profile1_A_CONFIDENCE);
+                        this.ChangeProfileValue(profile1, DI_CANDevice.od_subindex_specific_application_profile_A_CONFIDENCE, ((DI_CANDeviceViewModel)this.EditDevice).Profile1_A_CONFIDENCE);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile1_OUTPUT_FILTER):
                         this.SetOutputFilter(profile1, ((DI_CANDeviceViewModel)this.EditDevice).Profile1_OUTPUT_FILTER);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile1_MOVING_AVERAGE_TPDO1):
-                        this.SetTPDOMovingAverage(profile1, 0x07, ((DI_CANDeviceViewModel)this.EditDevice).Profile1_MOVING_AVERAGE_TPDO1);
+                        this.SetTPDOMovingAverage(profile1, DI_CANDevice.od_subindex_specific_application_profile_MOVING_AVERAGE_TPDO1, ((DI_CANDeviceViewModel)this.EditDevice).Profile1_MOVING_AVERAGE_TPDO1);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile1_MOVING_AVERAGE_TPDO2):
-                        this.SetTPDOMovingAverage(profile1, 0x08, ((DI_CANDeviceViewModel)this.EditDevice).Profile1_MOVING_AVERAGE_TPDO2);
+                        this.SetTPDOMovingAverage(profile1, DI_CANDevice.od_subindex_specific_application_profile_MOVING_AVERAGE_TPDO2, ((DI_CANDeviceViewModel)this.EditDevice).Profile1_MOVING_AVERAGE_TPDO2);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile1_T_BETA_RESTORE):
-                        this.ChangeProfileValue(profile1, 0x05, ((DI_CANDeviceViewModel)this.EditDevice).Profile1_T_BETA_RESTORE);
+                        this.ChangeProfileValue(profile1, DI_CANDevice.od_subindex_specific_application_profile_T_BETA_RESTORE, ((DI_CANDeviceViewModel)this.EditDevice).Profile1_T_BETA_RESTORE);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.Profile2_MAX_BETA):
-                        this.ChangeProfileValue(profile2, 0x01, ((DI_CANDeviceViewModel)this.EditDevice).Profile2_MAX_BETA);
+                        this.ChangeProfileValue(profile2, DI_CANDevice.od_subindex_specific_application_profile_MAX_BETA, ((DI_CANDeviceViewModel)this.EditDevice).Profile2_MAX_BETA);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile2_T_AN_FILTER):
-                        this.ChangeProfileValue(profile2, 0x02, ((DI_CANDeviceViewModel)this.EditDevice).Profile2_T_AN_FILTER);
+                        this.ChangeProfileValue(profile2, DI_CANDevice.od_subindex_specific_application_profile_T_AN_FILTER, ((DI_CANDeviceViewModel)this.EditDevice).Profile2_T_AN_FILTER);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile2_A_CONFIDENCE):
-                        this.ChangeProfileValue(profile2, 0x03, ((DI_CANDeviceViewModel)this.EditDevice).Profile2_A_CONFIDENCE);
+                        this.ChangeProfileValue(profile2, DI_CANDevice.od_subindex_specific_application_profile_A_CONFIDENCE, ((DI_CANDeviceViewModel)this.EditDevice).Profile2_A_CONFIDENCE);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile2_T_BETA_RESTORE):
-                        this.ChangeProfileValue(profile2, 0x05, ((DI_CANDeviceViewModel)this.EditDevice).Profile2_T_BETA_RESTORE);
+                        this.ChangeProfileValue(profile2, DI_CANDevice.od_subindex_specific_application_profile_T_BETA_RESTORE, ((DI_CANDeviceViewModel)this.EditDevice).Profile2_T_BETA_RESTORE);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile2_OUTPUT_FILTER):
                         this.SetOutputFilter(profile2, ((DI_CANDeviceViewModel)this.EditDevice).Profile2_OUTPUT_FILTER);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile2_MOVING_AVERAGE_TPDO1):
-                        this.SetTPDOMovingAverage(profile2, 0x07, ((DI_CANDeviceViewModel)this.EditDevice).Profile2_MOVING_AVERAGE_TPDO1);
+                        this.SetTPDOMovingAverage(profile2, DI_CANDevice.od_subindex_specific_application_profile_MOVING_AVERAGE_TPDO1, ((DI_CANDeviceViewModel)this.EditDevice).Profile2_MOVING_AVERAGE_TPDO1);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile2_MOVING_AVERAGE_TPDO2):
-                        this.SetTPDOMovingAverage(profile2, 0x08, ((DI_CANDeviceViewModel)this.EditDevice).Profile2_MOVING_AVERAGE_TPDO2);
+                        this.SetTPDOMovingAverage(profile2, DI_CANDevice.od_subindex_specific_application_profile_MOVING_AVERAGE_TPDO2, ((DI_CANDeviceViewModel)this.EditDevice).Profile2_MOVING_AVERAGE_TPDO2);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.Profile3_MAX_BETA):
-                        this.ChangeProfileValue(profile3, 0x01, ((DI_CANDeviceViewModel)this.EditDevice).Profile3_MAX_BETA);
+                        this.ChangeProfileValue(profile3, DI_CANDevice.od_subindex_specific_application_profile_MAX_BETA, ((DI_CANDeviceViewModel)this.EditDevice).Profile3_MAX_BETA);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile3_T_AN_FILTER):
-                        this.ChangeProfileValue(profile3, 0x02, ((DI_CANDeviceViewModel)this.EditDevice).Profile3_T_AN_FILTER);
+                        this.ChangeProfileValue(profile3, DI_CANDevice.od_subindex_specific_application_profile_T_AN_FILTER, ((DI_CANDeviceViewModel)this.EditDevice).Profile3_T_AN_FILTER);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile3_A_CONFIDENCE):
-                        this.ChangeProfileValue(profile3, 0x03, ((DI_CANDeviceViewModel)this.EditDevice).Profile3_A_CONFIDENCE);
+                        this.ChangeProfileValue(profile3, DI_CANDevice.od_subindex_specific_application_profile_A_CONFIDENCE, ((DI_CANDeviceViewModel)this.EditDevice).Profile3_A_CONFIDENCE);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile3_T_BETA_RESTORE):
-                        this.ChangeProfileValue(profile3, 0x05, ((DI_CANDeviceViewModel)this.EditDevice).Profile3_T_BETA_RESTORE);
+                        this.ChangeProfileValue(profile3, DI_CANDevice.od_subindex_specific_application_profile_T_BETA_RESTORE, ((DI_CANDeviceViewModel)this.EditDevice).Profile3_T_BETA_RESTORE);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile3_OUTPUT_FILTER):
                         this.SetOutputFilter(profile3, ((DI_CANDeviceViewModel)this.EditDevice).Profile3_OUTPUT_FILTER);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile3_MOVING_AVERAGE_TPDO1):
-                        this.SetTPDOMovingAverage(profile3, 0x07, ((DI_CANDeviceViewModel)this.EditDevice).Profile3_MOVING_AVERAGE_TPDO1);
+                        this.SetTPDOMovingAverage(profile3, DI_CANDevice.od_subindex_specific_application_profile_MOVING_AVERAGE_TPDO1, ((DI_CANDeviceViewModel)this.EditDevice).Profile3_MOVING_AVERAGE_TPDO1);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile3_MOVING_AVERAGE_TPDO2):
-                        this.SetTPDOMovingAverage(profile3, 0x08, ((DI_CANDeviceViewModel)this.EditDevice).Profile3_MOVING_AVERAGE_TPDO2);
+                        this.SetTPDOMovingAverage(profile3, DI_CANDevice.od_subindex_specific_application_profile_MOVING_AVERAGE_TPDO2, ((DI_CANDeviceViewModel)this.EditDevice).Profile3_MOVING_AVERAGE_TPDO2);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.Profile4_MAX_BETA):
-                        this.ChangeProfileValue(profile4, 0x01, ((DI_CANDeviceViewModel)this.EditDevice).Profile4_MAX_BETA);
+                        this.ChangeProfileValue(profile4, DI_CANDevice.od_subindex_specific_application_profile_MAX_BETA, ((DI_CANDeviceViewModel)this.EditDevice).Profile4_MAX_BETA);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile4_T_AN_FILTER):
-                        this.ChangeProfileValue(profile4, 0x02, ((DI_CANDeviceViewModel)this.EditDevice).Profile4_T_AN_FILTER);
+                        this.ChangeProfileValue(profile4, DI_CANDevice.od_subindex_specific_application_profile_T_AN_FILTER, ((DI_CANDeviceViewModel)this.EditDevice).Profile4_T_AN_FILTER);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile4_A_CONFIDENCE):
-                        this.ChangeProfileValue(profile4, 0x03, ((DI_CANDeviceViewModel)this.EditDevice).Profile4_A_CONFIDENCE);
+                        this.ChangeProfileValue(profile4, DI_CANDevice.od_subindex_specific_application_profile_A_CONFIDENCE, ((DI_CANDeviceViewModel)this.EditDevice).Profile4_A_CONFIDENCE);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile4_T_BETA_RESTORE):
-                        this.ChangeProfileValue(profile4, 0x05, ((DI_CANDeviceViewModel)this.EditDevice).Profile4_T_BETA_RESTORE);
+                        this.ChangeProfileValue(profile4, DI_CANDevice.od_subindex_specific_application_profile_T_BETA_RESTORE, ((DI_CANDeviceViewModel)this.EditDevice).Profile4_T_BETA_RESTORE);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile4_OUTPUT_FILTER):
                         this.SetOutputFilter(profile4, ((DI_CANDeviceViewModel)this.EditDevice).Profile4_OUTPUT_FILTER);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile4_MOVING_AVERAGE_TPDO1):
-                        this.SetTPDOMovingAverage(profile4, 0x07, ((DI_CANDeviceViewModel)this.EditDevice).Profile4_MOVING_AVERAGE_TPDO1);
+                        this.SetTPDOMovingAverage(profile4, DI_CANDevice.od_subindex_specific_application_profile_MOVING_AVERAGE_TPDO1, ((DI_CANDeviceViewModel)this.EditDevice).Profile4_MOVING_AVERAGE_TPDO1);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile4_MOVING_AVERAGE_TPDO2):
-                        this.SetTPDOMovingAverage(profile4, 0x08, ((DI_CANDeviceViewModel)this.EditDevice).Profile4_MOVING_AVERAGE_TPDO2);
+                        this.SetTPDOMovingAverage(profile4, DI_CANDevice.od_subindex_specific_application_profile_MOVING_AVERAGE_TPDO2, ((DI_CANDeviceViewModel)this.EditDevice).Profile4_MOVING_AVERAGE_TPDO2);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.Profile5_MAX_BETA):
-                        this.ChangeProfileValue(profile5, 0x01, ((DI_CANDeviceViewModel)this.EditDevice).Profile5_MAX_BETA);
+                        this.ChangeProfileValue(profile5, DI_CANDevice.od_subindex_specific_application_profile_MAX_BETA, ((DI_CANDeviceViewModel)this.EditDevice).Profile5_MAX_BETA);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile5_T_AN_FILTER):
-                        this.ChangeProfileValue(profile5, 0x02, ((DI_CANDeviceViewModel)this.EditDevice).Profile5_T_AN_FILTER);
+                        this.ChangeProfileValue(profile5, DI_CANDevice.od_subindex_specific_application_profile_T_AN_FILTER, ((DI_CANDeviceViewModel)this.EditDevice).Profile5_T_AN_FILTER);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile5_A_CONFIDENCE):
-                        this.ChangeProfileValue(profile5, 0x03, ((DI_CANDeviceViewModel)this.EditDevice).Profile5_A_CONFIDENCE);
+                        this.ChangeProfileValue(profile5, DI_CANDevice.od_subindex_specific_application_profile_A_CONFIDENCE, ((DI_CANDeviceViewModel)this.EditDevice).Profile5_A_CONFIDENCE);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile5_T_BETA_RESTORE):
-                        this.ChangeProfileValue(profile5, 0x05, ((DI_CANDeviceViewModel)this.EditDevice).Profile5_T_BETA_RESTORE);
+                        this.ChangeProfileValue(profile5, DI_CANDevice.od_subindex_specific_application_profile_T_BETA_RESTORE, ((DI_CANDeviceViewModel)this.EditDevice).Profile5_T_BETA_RESTORE);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile5_OUTPUT_FILTER):
                         this.SetOutputFilter(profile5, ((DI_CANDeviceViewModel)this.EditDevice).Profile5_OUTPUT_FILTER);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile5_MOVING_AVERAGE_TPDO1):
-                        this.SetTPDOMovingAverage(profile5, 0x07, ((DI_CANDeviceViewModel)this.EditDevice).Profile5_MOVING_AVERAGE_TPDO1);
+                        this.SetTPDOMovingAverage(profile5, DI_CANDevice.od_subindex_specific_application_profile_MOVING_AVERAGE_TPDO1, ((DI_CANDeviceViewModel)this.EditDevice).Profile5_MOVING_AVERAGE_TPDO1);
                         break;
                     case nameof(DI_CANDeviceViewModel.Profile5_MOVING_AVERAGE_TPDO2):
-                        this.SetTPDOMovingAverage(profile5, 0x08, ((DI_CANDeviceViewModel)this.EditDevice).Profile5_MOVING_AVERAGE_TPDO2);
+                        this.SetTPDOMovingAverage(profile5, DI_CANDevice.od_subindex_specific_application_profile_MOVING_AVERAGE_TPDO2, ((DI_CANDeviceViewModel)this.EditDevice).Profile5_MOVING_AVERAGE_TPDO2);
                         break;
 
                     // Bit 31 of the COB-ID means "PDO not valid". So enabling clears the bit and
                     // disabling sets it, the reverse of the flag.
                     case nameof(CANDeviceViewModel.TPDO1Enabled):
                         //activation inversed
-                        this.ChangeTPDOEnabled(0x1800, 0x01, 0x80000000, this.EditDevice.TPDO1CobId, this.EditDevice.TPDO1Enabled);
+                        this.ChangeTPDOEnabled(BaseCANDevice.od_index_tpdo1, BaseCANDevice.od_subindex_tpdo1_cobid, CANDeviceViewModel.cobid_invalid_bit, this.EditDevice.TPDO1CobId, this.EditDevice.TPDO1Enabled);
                         break;
                     case nameof(CANDeviceViewModel.TPDO2Enabled):
                         //activation inversed
-                        this.ChangeTPDOEnabled(0x1801, 0x01, 0x80000000, this.EditDevice.TPDO2CobId, this.EditDevice.TPDO2Enabled);
+                        this.ChangeTPDOEnabled(BaseCANDevice.od_index_tpdo2, BaseCANDevice.od_subindex_tpdo2_cobid, CANDeviceViewModel.cobid_invalid_bit, this.EditDevice.TPDO2CobId, this.EditDevice.TPDO2Enabled);
                         break;
 
                     // Each flag owns one bit of the 32-bit mask at 0x301E. The new value starts
                     // from the edited mask, which holds every flag changed in this save, so each
                     // write keeps the other changes.
                     case nameof(DI_CANDeviceViewModel.LongitudinalCrossTiltMask):
-                        this.ChangeManufacturerStatusRegisterMask(0x00000001,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_longitudinal_cross_tilt_error,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).LongitudinalCrossTiltMask);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.LateralCrossTiltMask):
-                        this.ChangeManufacturerStatusRegisterMask(0x00000002,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_lateral_cross_tilt_error,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).LateralCrossTiltMask);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.LongitudinalOutOfRangeMask):
-                        this.ChangeManufacturerStatusRegisterMask(0x00000004,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_longitudinal_out_of_range_indication,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).LongitudinalOutOfRangeMask);
                         break;
                     case nameof(DI_CANDeviceViewModel.LateralOutOfRangeMask):
-                        this.ChangeManufacturerStatusRegisterMask(0x00000008,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_lateral_out_of_range_indication,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).LateralOutOfRangeMask);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.TemperatureUnderReachMask):
-                        this.ChangeManufacturerStatusRegisterMask(0x00000010,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_temperature_under_reach,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).TemperatureUnderReachMask);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.TemperatureOverReachMask):
-                        this.ChangeManufacturerStatusRegisterMask(0x00000020,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_temperature_over_reach,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).TemperatureOverReachMask);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.ActualPowerErrorMask):
-                        this.ChangeManufacturerStatusRegisterMask(0x00000040,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_actual_power_error,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).ActualPowerErrorMask);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.SinceLastResetPowerErrorMask):
-                        this.ChangeManufacturerStatusRegisterMask(0x00000080,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_since_last_reset_power_error,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).SinceLastResetPowerErrorMask);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.EepromErrorMask):
-                        this.ChangeManufacturerStatusRegisterMask(0x00000100,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_eeprom_error,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).EepromErrorMask);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.FlashErrorMask):
-                        this.ChangeManufacturerStatusRegisterMask(0x00000200,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_flash_error,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).FlashErrorMask);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.SensorErrorMask):
-                        this.ChangeManufacturerStatusRegisterMask(0x00000400,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_sensor_error,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).SensorErrorMask);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.WatchdogErrorMask):
-                        this.ChangeManufacturerStatusRegisterMask(0x00000800,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_watchdog_error,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).WatchdogErrorMask);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.ErrorHandlerMask):
-                        this.ChangeManufacturerStatusRegisterMask(0x00001000,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_error_handler,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).ErrorHandlerMask);
                         break;
 
                     case nameof(DI_CANDeviceViewModel.SendEmergency):
-                        this.ChangeManufacturerStatusRegisterMask(0x80000000,
+                        this.ChangeManufacturerStatusRegisterMask(DI_CANDeviceViewModel.status_send_emcy,
                             ((DI_CANDeviceViewModel)this.EditDevice).ManufacturerStatusRegisterMask,
                             ((DI_CANDeviceViewModel)this.EditDevice).SendEmergency);
                         break;
 
                     // The four mapping fields of one TPDO are written together by a single
-                    // SetTPDO1Mapping call. do_done keeps that from running again when several of
+                    // SetTPDO1Mapping call. tpdo1MappingDone keeps that from running again when several of
                     // the four differ.
                     case nameof(CANDeviceViewModel.TPDO1MappingObject1):
                     case nameof(CANDeviceViewModel.TPDO1MappingObject2):
                     case nameof(CANDeviceViewModel.TPDO1MappingObject3):
                     case nameof(CANDeviceViewModel.TPDO1MappingObject4):
                         {
-                            if (do_done)
+                            if (tpdo1MappingDone)
                             {
                                 break;
                             }
                             else
                             {
-                                do_done = true;
+                                tpdo1MappingDone = true;
                                 this.SetTPDO1Mapping();
                                 scanNodes = true;
                                 break;
                             }
                         }
-                    // Same guard as for TPDO1, using band_done for the TPDO2 mapping.
+                    // Same guard as for TPDO1, using tpdo2MappingDone for the TPDO2 mapping.
                     case nameof(CANDeviceViewModel.TPDO2MappingObject1):
                     case nameof(CANDeviceViewModel.TPDO2MappingObject2):
                     case nameof(CANDeviceViewModel.TPDO2MappingObject3):
                     case nameof(CANDeviceViewModel.TPDO2MappingObject4):
                         {
-                            if (band_done)
+                            if (tpdo2MappingDone)
                             {
                                 break;
                             }
                             else
                             {
-                                band_done = true;
+                                tpdo2MappingDone = true;
                                 this.SetTPDO2Mapping();
                                 scanNodes = true;
                                 break;
@@ -900,12 +899,12 @@ namespace Dorlarel.Module.Configurator.ViewModels
 
         public void SetTPDO1TransmissionType()
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1800, 0x02, (int)EditDevice.TPDO1TransmissionType, 0x01, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo1, BaseCANDevice.od_subindex_tpdo1_transmission_type, (int)EditDevice.TPDO1TransmissionType, 0x01, true);
             System.Threading.Thread.Sleep(50);
         }
         public void SetTPDO2TransmissionType()
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1801, 0x02, (int)EditDevice.TPDO2TransmissionType, 0x01, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo2, BaseCANDevice.od_subindex_tpdo2_transmission_type, (int)EditDevice.TPDO2TransmissionType, 0x01, true);
             System.Threading.Thread.Sleep(50);
         }
         public void SetTerminationResistor()
@@ -913,7 +912,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
             if (this.SelectedDevice is DI_CANDeviceViewModel)
             {
                 var d = (DI_CANDeviceViewModel)this.EditDevice;
-                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x3003, 0x00, (int)d.TerminationResistor, 0x01, true);
+                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, DI_CANDevice.od_index_termination_resistor, DI_CANDevice.od_subindex_termination_resistor, (int)d.TerminationResistor, 0x01, true);
             }
             System.Threading.Thread.Sleep(50);
         }
@@ -923,7 +922,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
             if (this.SelectedDevice is DI_CANDeviceViewModel)
             {
                 var d = (DI_CANDeviceViewModel)this.EditDevice;
-                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x3007, 0x00, (int)d.FunctionMode, 0x01, true);
+                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, DI_CANDevice.od_index_function_mode, DI_CANDevice.od_subindex_function_mode, (int)d.FunctionMode, 0x01, true);
             }
             System.Threading.Thread.Sleep(50);
         }
@@ -934,7 +933,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
         /// </summary>
         public void SetOutputFilter(int profile, uint value)
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, (uint)(0x3021 + profile), 0x06, (int)value, 0x02, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, (uint)(DI_CANDevice.od_index_specific_application_profile_0 + profile), DI_CANDevice.od_subindex_specific_application_profile_OUTPUT_FILTER, (int)value, 0x02, true);
             System.Threading.Thread.Sleep(50);
         }
 
@@ -943,7 +942,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
         /// </summary>
         public void SetTPDOMovingAverage(int profile, byte subIndex, byte value)
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, (uint)(0x3021 + profile), subIndex, value, 0x01, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, (uint)(DI_CANDevice.od_index_specific_application_profile_0 + profile), subIndex, value, 0x01, true);
             System.Threading.Thread.Sleep(50);
         }
 
@@ -952,19 +951,19 @@ namespace Dorlarel.Module.Configurator.ViewModels
             if (this.SelectedDevice is DI_CANDeviceViewModel)
             {
                 var d = (DI_CANDeviceViewModel)this.EditDevice;
-                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x3004, 0x00, (int)d.ApplicationProfile, 0x01, true);
+                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, DI_CANDevice.od_index_application_profile, DI_CANDevice.od_subindex_application_profile, (int)d.ApplicationProfile, 0x01, true);
             }
             System.Threading.Thread.Sleep(50);
         }
 
         public void SetTPDO1EventTime()
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1800, 0x05, (int)this.EditDevice.TPDO1EventTime, 0x02, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo1, BaseCANDevice.od_subindex_tpdo1_event_time, (int)this.EditDevice.TPDO1EventTime, 0x02, true);
             System.Threading.Thread.Sleep(50);
         }
         public void SetTPDO2EventTime()
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1801, 0x05, (int)this.EditDevice.TPDO2EventTime, 0x02, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo2, BaseCANDevice.od_subindex_tpdo2_event_time, (int)this.EditDevice.TPDO2EventTime, 0x02, true);
             System.Threading.Thread.Sleep(50);
         }
 
@@ -972,7 +971,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
         {
             // The first write sets bit 31 of the COB-ID so the PDO is disabled while its mapping
             // is rewritten.
-            uint cob_id = (uint)(this.EditDevice.TPDO1CobId | 0x80000000);
+            uint cob_id = this.EditDevice.TPDO1CobId | CANDeviceViewModel.cobid_invalid_bit;
             byte mapCnt = 4;
             // Counts the used entries from the end. The count stops at the first non-zero entry
             // seen from entry 4, so a gap is still counted. For example, entries 1=A, 2=0, 3=B,
@@ -998,34 +997,34 @@ namespace Dorlarel.Module.Configurator.ViewModels
             // The order matters: disable the PDO, set the mapping count to 0, write the four
             // entries, set the real count, then write the COB-ID from EditDevice. That last write
             // enables or disables the PDO as TPDO1Enabled chose.
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1800, 0x01, (int)cob_id, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo1, BaseCANDevice.od_subindex_tpdo1_cobid, (int)cob_id, 0x04, true);
             System.Threading.Thread.Sleep(50);
 
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1A00, 0x00, 0, 0x01, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo1_mapping, BaseCANDevice.od_subindex_tpdo1_mapping_no_of_entries, 0, 0x01, true);
             System.Threading.Thread.Sleep(50);
 
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1A00, 0x01, (int)this.EditDevice.TPDO1MappingObject1, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo1_mapping, BaseCANDevice.od_subindex_tpdo1_mapping_object1, (int)this.EditDevice.TPDO1MappingObject1, 0x04, true);
             System.Threading.Thread.Sleep(50);
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1A00, 0x02, (int)this.EditDevice.TPDO1MappingObject2, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo1_mapping, BaseCANDevice.od_subindex_tpdo1_mapping_object2, (int)this.EditDevice.TPDO1MappingObject2, 0x04, true);
             System.Threading.Thread.Sleep(50);
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1A00, 0x03, (int)this.EditDevice.TPDO1MappingObject3, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo1_mapping, BaseCANDevice.od_subindex_tpdo1_mapping_object3, (int)this.EditDevice.TPDO1MappingObject3, 0x04, true);
             System.Threading.Thread.Sleep(50);
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1A00, 0x04, (int)this.EditDevice.TPDO1MappingObject4, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo1_mapping, BaseCANDevice.od_subindex_tpdo1_mapping_object4, (int)this.EditDevice.TPDO1MappingObject4, 0x04, true);
             System.Threading.Thread.Sleep(50);
 
             // Writing the count last activates the new mapping. Until then the node sees count 0
             // and maps nothing.
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1A00, 0x00, mapCnt, 0x01, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo1_mapping, BaseCANDevice.od_subindex_tpdo1_mapping_no_of_entries, mapCnt, 0x01, true);
             System.Threading.Thread.Sleep(50);
 
             //(de)activate pdo
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1800, 0x01, (int)this.EditDevice.TPDO1CobId, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo1, BaseCANDevice.od_subindex_tpdo1_cobid, (int)this.EditDevice.TPDO1CobId, 0x04, true);
             System.Threading.Thread.Sleep(50);
         }
         public void SetTPDO2Mapping()
         {
             // Same sequence as SetTPDO1Mapping, but on objects 0x1801 and 0x1A01.
-            uint cob_id = (uint)(this.EditDevice.TPDO2CobId | 0x80000000);
+            uint cob_id = this.EditDevice.TPDO2CobId | CANDeviceViewModel.cobid_invalid_bit;
             byte mapCnt = 4;
             if (this.EditDevice.TPDO2MappingObject4 == 0)
             {
@@ -1045,26 +1044,26 @@ namespace Dorlarel.Module.Configurator.ViewModels
             }
 
 
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1801, 0x01, (int)cob_id, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo2, BaseCANDevice.od_subindex_tpdo2_cobid, (int)cob_id, 0x04, true);
             System.Threading.Thread.Sleep(50);
 
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1A01, 0x00, 0, 0x01, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo2_mapping, BaseCANDevice.od_subindex_tpdo2_mapping_no_of_entries, 0, 0x01, true);
             System.Threading.Thread.Sleep(50);
 
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1A01, 0x01, (int)this.EditDevice.TPDO2MappingObject1, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo2_mapping, BaseCANDevice.od_subindex_tpdo2_mapping_object1, (int)this.EditDevice.TPDO2MappingObject1, 0x04, true);
             System.Threading.Thread.Sleep(50);
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1A01, 0x02, (int)this.EditDevice.TPDO2MappingObject2, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo2_mapping, BaseCANDevice.od_subindex_tpdo2_mapping_object2, (int)this.EditDevice.TPDO2MappingObject2, 0x04, true);
             System.Threading.Thread.Sleep(50);
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1A01, 0x03, (int)this.EditDevice.TPDO2MappingObject3, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo2_mapping, BaseCANDevice.od_subindex_tpdo2_mapping_object3, (int)this.EditDevice.TPDO2MappingObject3, 0x04, true);
             System.Threading.Thread.Sleep(50);
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1A01, 0x04, (int)this.EditDevice.TPDO2MappingObject4, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo2_mapping, BaseCANDevice.od_subindex_tpdo2_mapping_object4, (int)this.EditDevice.TPDO2MappingObject4, 0x04, true);
             System.Threading.Thread.Sleep(50);
 
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1A01, 0x00, mapCnt, 0x01, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo2_mapping, BaseCANDevice.od_subindex_tpdo2_mapping_no_of_entries, mapCnt, 0x01, true);
             System.Threading.Thread.Sleep(50);
 
             //(de)activate pdo
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1801, 0x01, (int)this.EditDevice.TPDO2CobId, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_tpdo2, BaseCANDevice.od_subindex_tpdo2_cobid, (int)this.EditDevice.TPDO2CobId, 0x04, true);
             System.Threading.Thread.Sleep(50);
         }
 
@@ -1077,10 +1076,10 @@ namespace Dorlarel.Module.Configurator.ViewModels
             if (this.SelectedDevice is DI_CANDeviceViewModel)
             {
                 var d = (DI_CANDeviceViewModel)this.EditDevice;
-                var prev = d.Baudrate;
+                var baudrate = d.Baudrate;
                 this.SelectedBaudrate = d.Baudrate;
-                logger.Info(string.Format("setting new baudrate: {0}", prev));
-                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x3001, 0x00, (byte)prev, 0x01, true);
+                logger.Info(string.Format("setting new baudrate: {0}", baudrate));
+                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_baudrate, BaseCANDevice.od_subindex_baudrate, (byte)baudrate, 0x01, true);
                 System.Threading.Thread.Sleep(50);
             }
         }
@@ -1113,7 +1112,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
             for (byte i = 0x01; i <= 0x7F; i++)
             {
                 //NodeID            
-                CANHandler.Instance.SDOMessage(i, 0x1000, 0x00, false);
+                CANHandler.Instance.SDOMessage(i, BaseCANDevice.od_index_device_type, BaseCANDevice.od_subindex_device_type, false);
             }
 
 
@@ -1127,30 +1126,30 @@ namespace Dorlarel.Module.Configurator.ViewModels
 
         public void SetStartupBehaviour()
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1F80, 0x00, (int)this.EditDevice.StartupBehaviour, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_startup_behaviour, BaseCANDevice.od_subindex_startup_behaviour, (int)this.EditDevice.StartupBehaviour, 0x04, true);
             System.Threading.Thread.Sleep(100);
         }
 
         public void SetCommunicationErrorBehaviour()
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1029, 0x01, (int)this.EditDevice.CommunicationErrorBehaviour, 0x01, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_error_behaviour, BaseCANDevice.od_subindex_error_behaviour_communication_error, (int)this.EditDevice.CommunicationErrorBehaviour, 0x01, true);
             System.Threading.Thread.Sleep(100);
         }
 
         public void SetManufacturerErrorBehaviour()
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1029, 0x02, (int)this.EditDevice.ManufacturerErrorBehaviour, 0x01, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_error_behaviour, BaseCANDevice.od_subindex_error_behaviour_manufacturer_error, (int)this.EditDevice.ManufacturerErrorBehaviour, 0x01, true);
             System.Threading.Thread.Sleep(100);
         }
         public void SetHeartbeatTime()
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1017, 0x00, (int)this.EditDevice.HeartbeatTime, 0x02, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_heartbeat_time, BaseCANDevice.od_subindex_heartbeat_time, (int)this.EditDevice.HeartbeatTime, 0x02, true);
             System.Threading.Thread.Sleep(100);
         }
         public void ChangeNodeId()
         {
             logger.Info(string.Format("setting new  node id: {0:X2}", EditDevice.NodeId));
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x3000, 0x00, this.EditDevice.NodeId, 0x01, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_node_id, BaseCANDevice.od_subindex_node_id, this.EditDevice.NodeId, 0x01, true);
             System.Threading.Thread.Sleep(50);
         }
         private void ChangeInverseLongitudinal()
@@ -1163,11 +1162,11 @@ namespace Dorlarel.Module.Configurator.ViewModels
                 if (d.InverseLongitudinal == Inversion.Enabled)
                 {
                     //OperatingParameterLongitudinal Inversion bit
-                    CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x6011, 0x00, d.OperatingParameterLongitudinal | 0x01, 0x01, true);
+                    CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, DI_CANDevice.od_index_longitudinal_operating_parameter, DI_CANDevice.od_subindex_longitudinal_operating_parameter, d.OperatingParameterLongitudinal | 0x01, 0x01, true);
                 }
                 else
                 {
-                    CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x6011, 0x00, d.OperatingParameterLongitudinal & 0xfe, 0x01, true);
+                    CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, DI_CANDevice.od_index_longitudinal_operating_parameter, DI_CANDevice.od_subindex_longitudinal_operating_parameter, d.OperatingParameterLongitudinal & 0xfe, 0x01, true);
                 }
             }
             System.Threading.Thread.Sleep(50);
@@ -1181,11 +1180,11 @@ namespace Dorlarel.Module.Configurator.ViewModels
                 if (d.InverseLateral == Inversion.Enabled)
                 {
                     //OperatingParameterLateral Inversion bit
-                    CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x6021, 0x00, d.OperatingParameterLateral | 0x01, 0x01, true);
+                    CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, DI_CANDevice.od_index_lateral_operating_parameter, DI_CANDevice.od_subindex_lateral_operating_parameter, d.OperatingParameterLateral | 0x01, 0x01, true);
                 }
                 else
                 {
-                    CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x6021, 0x00, d.OperatingParameterLateral & 0xfe, 0x01, true);
+                    CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, DI_CANDevice.od_index_lateral_operating_parameter, DI_CANDevice.od_subindex_lateral_operating_parameter, d.OperatingParameterLateral & 0xfe, 0x01, true);
                 }
             }
             System.Threading.Thread.Sleep(50);
@@ -1197,7 +1196,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
         /// </summary>
         private void ChangeProfileValue(int profile, byte subindex, sbyte value)
         {
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, (uint)(0x3021 + profile), subindex, value, 0x01, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, (uint)(DI_CANDevice.od_index_specific_application_profile_0 + profile), subindex, value, 0x01, true);
             System.Threading.Thread.Sleep(50);
         }
 
@@ -1207,7 +1206,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
             // 0x80000181.
             if (value)
             {
-                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, index, subIndex, (int)((mask & ~bit)), 0x04, true);
+                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, index, subIndex, (int)(mask & ~bit), 0x04, true);
             }
             else
             {
@@ -1221,11 +1220,11 @@ namespace Dorlarel.Module.Configurator.ViewModels
             // cleared it gives 0x00000001.
             if (value)
             {
-                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x301E, 0x00, (int)(mask | bit), 0x04, true);
+                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, DI_CANDevice.od_index_manufacturer_status_register_mask, DI_CANDevice.od_subindex_manufacturer_status_register_mask, (int)(mask | bit), 0x04, true);
             }
             else
             {
-                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x301E, 0x00, (int)(mask & ~bit), 0x04, true);
+                CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, DI_CANDevice.od_index_manufacturer_status_register_mask, DI_CANDevice.od_subindex_manufacturer_status_register_mask, (int)(mask & ~bit), 0x04, true);
             }
             System.Threading.Thread.Sleep(50);
         }
@@ -1235,7 +1234,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
             // Writes the restore-defaults command to object 0x1011 sub 1 as one 4-byte value. The
             // node reloads defaults and reboots, which is why the caller sends no store afterwards
             // (writeParameters is false) and rescans the bus.
-            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, 0x1011, 0x01, 0x64616F6C, 0x04, true);
+            CANHandler.Instance.SDOMessage(this.SelectedDevice.NodeId, BaseCANDevice.od_index_restore_parameters, BaseCANDevice.od_subindex_restore_parameters_restore_all, 0x64616F6C, 0x04, true);
             //wait there save and send boot
             System.Threading.Thread.Sleep(1000);
         }

@@ -39,10 +39,9 @@ namespace Dorlarel.Module.Configurator.ViewModels
         /// </summary>
         public uint _tpdo1CobId; // (SDO 0x1800 - Sub 1)
         /// <summary>
-        /// The value 255 is cast into the enum directly, so it holds even when no named member
-        /// carries it. It is the starting value until a device value is read.
+        /// Event-mode (255) is the starting value until a device value is read.
         /// </summary>
-        private TransmissionType _pdo1TransmissionTYpe = (TransmissionType)255; // Transmission type of the TPDO 1
+        private TransmissionType _pdo1TransmissionTYpe = TransmissionType.Asynchronous; // Transmission type of the TPDO 1
         private uint _pdo1EventTime; // Transmission event time in ms (SDO 0x1800 - Sub 5)
         private uint _tpdo1MappingObject1; // Mapping object 1 (SDO 0x1A00 - Sub 1)
 
@@ -50,7 +49,7 @@ namespace Dorlarel.Module.Configurator.ViewModels
         /// COB ID of the TPDO 2 defined by the application
         /// </summary>
         public uint _tpdo2CobId; // (SDO 0x1801 - Sub 1)
-        private TransmissionType _pdo2TransmissionTYpe = (TransmissionType)255; // Transmission type of the TPDO 2
+        private TransmissionType _pdo2TransmissionTYpe = TransmissionType.Asynchronous; // Transmission type of the TPDO 2
         private uint _pdo2EventTime; // Transmission event time in ms (SDO 0x1801 - Sub 5)
         private uint _tpdo2MappingObject1; // Mapping object 1 (SDO 0x1A01 - Sub 1)
         private uint _tpdo2MappingObject2; // Mapping object 2 (SDO 0x1A01 - Sub 2)

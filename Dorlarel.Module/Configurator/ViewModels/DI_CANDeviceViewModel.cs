@@ -1,6 +1,7 @@
 namespace Dorlarel.Module.Configurator.ViewModels
 {
     using Communication.CAN;
+    using Communication.CAN.Devices;
     using Dorlarel.Shared;
     using Dorlarel.UI.General;
     using System;
@@ -355,14 +356,14 @@ namespace Dorlarel.Module.Configurator.ViewModels
             // The first call writes the chosen axis value to object 0x300F subindex 0 as a
             // one-byte value. The second call reads the same object back, so the device can report
             // the zeroing result that ends up in Zeroing.
-            CANHandler.Instance.SDOMessage(NodeId, 0x300F, 0x00, (int)axis, 1, true);
+            CANHandler.Instance.SDOMessage(NodeId, DI_CANDevice.od_index_zeroing, DI_CANDevice.od_subindex_zeroing, axis, 1, true);
             // This blocks the calling thread for one second before the read-back. When it runs
             // from a bound command, that thread is the WPF UI thread, so the screen freezes for
             // that second. Removing or shortening the wait can read the object before the device
             // has finished zeroing.
             Thread.Sleep(1000);
             // The read-back is sent right after the wait, with no check that the write succeeded.
-            CANHandler.Instance.SDOMessage(NodeId, 0x300F, 0x00, true);
+            CANHandler.Instance.SDOMessage(NodeId, DI_CANDevice.od_index_zeroing, DI_CANDevice.od_subindex_zeroing, true);
         }
 
         /// <summary>

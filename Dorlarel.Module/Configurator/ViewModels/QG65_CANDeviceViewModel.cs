@@ -1,4 +1,5 @@
 using Dorlarel.Communication.CAN;
+using Dorlarel.Communication.CAN.Devices;
 using Dorlarel.UI.General;
 using NLog;
 using System.Threading;
@@ -35,12 +36,12 @@ namespace Dorlarel.Module.Configurator.ViewModels
         {
             // Writes 1 to index 0x300F sub 0 of this node to request zeroing; the one-second pause
             // before the second write gives the device time to act on it.
-            CANHandler.Instance.SDOMessage(NodeId, 0x300F, 0, 1, 0x01, true);
+            CANHandler.Instance.SDOMessage(NodeId, QG65_CANDevice.od_index_zeroing, QG65_CANDevice.od_subindex_zeroing, 1, 0x01, true);
             // Blocks the calling thread for the full second, so when run from the UI command the
             // window stops responding until both writes are sent.
             System.Threading.Thread.Sleep(1000);
             // Clears the zeroing request on the same index and subindex after the pause.
-            CANHandler.Instance.SDOMessage(NodeId, 0x300F, 0, true);        }
+            CANHandler.Instance.SDOMessage(NodeId, QG65_CANDevice.od_index_zeroing, QG65_CANDevice.od_subindex_zeroing, true);        }
 
         /// <summary>
         /// Property nuliranja
