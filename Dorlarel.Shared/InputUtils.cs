@@ -77,9 +77,7 @@ namespace Dorlarel.Shared
 		public static T GetTfromString<T>(string mystring)
 		 {
 			 // Converts using the invariant culture through the type's registered TypeConverter.
-			 var foo = TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(mystring);
-
-			 return (T)foo;
+			 return (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(mystring);
 		 }
 	}
 }

@@ -11,8 +11,7 @@ namespace Dorlarel.Shared
 		/// </summary>
 		public static string GetVersion(Assembly assembly)
 		{
-			var version = FileVersionInfo.GetVersionInfo(assembly.Location).FileVersion;
-			return version;
+			return FileVersionInfo.GetVersionInfo(assembly.Location).FileVersion;
 		}
 	}
 }
